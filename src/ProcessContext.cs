@@ -1,15 +1,11 @@
 using HalconDotNet;
-using ME;
 using Microsoft.Win32;
 using MyFlowNode;
 using MyProcesses;
 using MyProcesses.Alogrithms;
 using MyProcesses.Processes;
-using MyStations;
 using MyVision.Forms;
-using MyVision.Forms.Display;
 using MyVision.Forms.Pages;
-using MyVision.Libs;
 using OpenCvSharp;
 using System;
 using System.Collections.Concurrent;
@@ -17,6 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Windows.Forms;
+using SettingPage = MyVision.Forms.Pages.SettingPage;
 
 namespace MyVision
 {

@@ -16,6 +16,7 @@ using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Text;
+using SettingPage = MyVision.Forms.Pages.SettingPage;
 
 namespace MyVision
 {
@@ -422,7 +423,7 @@ namespace MyVision
                 {
                     Debug.WriteLine("文件不存在创建空文件");
                     var path0 = Path.GetDirectoryName(allProcessOutputsSettingPath);
-                    SaveInputs();
+                    SaveOutputs();
                     return true;
                 }
                 if (File.Exists(allProcessOutputsSettingPath)) File.SetAttributes(allProcessOutputsSettingPath, File.GetAttributes(allProcessOutputsSettingPath) & ~FileAttributes.Hidden);

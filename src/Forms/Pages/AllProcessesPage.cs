@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
-using static MyVision.Forms.Pages.SettingPage;
+using MyVision.Forms.Pages.SettingPage;
 using HalconDotNet;
 
 namespace MyVision.Forms.Pages

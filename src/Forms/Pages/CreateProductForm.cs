@@ -1,5 +1,4 @@
 using MyFlowNode;
-using ReaLTaiizor.Colors;
 using ReaLTaiizor.Forms;
 using ReaLTaiizor.Util;
 using System;

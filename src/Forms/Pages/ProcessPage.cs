@@ -65,6 +65,7 @@ namespace MyVision.Forms.Pages
         public void RemoveAllHandler()
         {
             _processRunBll.nodesControl.AddNodeAction -= AddProcess;
+            _processRunBll.nodesControl.CopyNodeAction -= CopyProcess;
             _processRunBll.nodesControl.RenameNodeAction -= RenameProcess;
             _processRunBll.nodesControl.InAndOutNodeAction -= InAndOutProcess;
             _processRunBll.nodesControl.DeleteNodeAction -= DeleteProcess;
@@ -461,11 +462,10 @@ namespace MyVision.Forms.Pages
                 return;
             if (Steps[ProcessName] is ScriptTool ScriptTool)
             {
-                // The key is built from the current count, so with 3 outputs only "Branch3" is
-                // removed, and nothing happens if that key does not exist.
-                if (ScriptTool.Params.Outputs.Remove($"Branch{ScriptTool.Params.Outputs.Count}"))
+                // The last branch is removed, so with 3 outputs "Branch2" goes.
+                if (ScriptTool.Params.Outputs.Remove($"Branch{ScriptTool.Params.Outputs.Count - 1}"))
                 {
-                    System.Diagnostics.Debug.WriteLine($"脚本工具[{ProcessName}]移除了Branch{ScriptTool.Params.Outputs.Count + 1}");
+                    System.Diagnostics.Debug.WriteLine($"脚本工具[{ProcessName}]移除了Branch{ScriptTool.Params.Outputs.Count}");
                 }
             }
         }

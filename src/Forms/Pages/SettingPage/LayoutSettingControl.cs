@@ -1,9 +1,3 @@
-using ReaLTaiizor.Child.Metro;
-using ReaLTaiizor.Manager;
-using MyVision.Forms.Algorithm;
-using MyVision.Forms.Helper;
-using MyVision.Forms.ImageView;
-using MyVision.Module;
 using MyControls.Forms;
 using System;
 using System.Collections.Generic;
