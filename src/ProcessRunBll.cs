@@ -492,7 +492,7 @@ namespace MyVision
         {
             try
             {
-                if (nodesControl == null || nodesControl.Context == null || nodesControl.Context is not ProcessContext) { return false; }
+                if (nodesControl == null || nodesControl.Context == null || nodesControl.Context is not MyVision.ProcessContext) { return false; }
                 if ((nodesControl.Context as ProcessContext).dicContext.ContainsKey(ProcessName))
                 {
                     LogInfo?.Invoke(string.Format("流程[{0}]已存在步骤[{1}]添加失败", Name, ProcessName), LogInfoType.WARN);
@@ -579,7 +579,7 @@ namespace MyVision
             try
             {
                 if (obj == null) return;
-                if (nodesControl.Context == null || nodesControl.Context is not ProcessContext) return;
+                if (nodesControl.Context == null || nodesControl.Context is not MyVision.ProcessContext) return;
                 (nodesControl.Context as ProcessContext).dicContext.TryAdd(name, obj);
                 if (obj is IProcess lc)
                 {

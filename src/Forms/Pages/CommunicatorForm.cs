@@ -91,6 +91,11 @@ namespace MyVision.Forms.Pages
             this.communicator = communicator;
             this.Subscribe();
         }
+        // TODO(issue 6): the 通讯测试 step's editor.
+        public CommunicatorForm(System.Collections.Concurrent.ConcurrentDictionary<string, BaseCommunicator> dicCommunicators, MyProcesses.Communicators.CommunicatorConfig config, string path)
+        {
+            InitializeComponent();
+        }
         private void CommunicatorForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Detach on close so the communicator no longer calls into a closed form.

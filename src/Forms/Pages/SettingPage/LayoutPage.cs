@@ -1,0 +1,7 @@
+namespace MyVision.Forms.Pages.SettingPage
+{
+    // TODO(issue 8)
+    public class LayoutPage : UserControl
+    {
+    }
+}

@@ -1,0 +1,15 @@
+namespace MyCommunicators
+{
+    // TODO(issue 6): TCP client (System.Net.Sockets): 地址 = host, 端口 = port.
+    public class TCPClient : BaseCommunicator
+    {
+        public TCPClient(string name) : base(name)
+        {
+        }
+
+        public override bool Connect() => throw new NotImplementedException();
+        public override void Disconnect() => throw new NotImplementedException();
+        public override bool SendMessage(string message) => throw new NotImplementedException();
+        public override bool SendMessage(byte[] data) => throw new NotImplementedException();
+    }
+}
