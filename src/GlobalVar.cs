@@ -29,8 +29,12 @@ namespace MyVision
         /// </summary>
         public static ConcurrentDictionary<int, ConcurrentDictionary<string, string>> dicProcessSetting = new ConcurrentDictionary<int, ConcurrentDictionary<string, string>>();
         /// <summary>
-        /// Keys 0..n-1 in the order of the CSV page.
+        /// Flow name → the output maps that become its CSV columns.
         /// </summary>
-        public static ConcurrentDictionary<int, CsvSetting> dicCsvSetting = new ConcurrentDictionary<int, CsvSetting>();
+        public static ConcurrentDictionary<string, CsvSetting> dicCsvSetting = new ConcurrentDictionary<string, CsvSetting>();
+        /// <summary>
+        /// The run settings' folder for the CSV files.
+        /// </summary>
+        public static string strCsvPath = string.Empty;
     }
 }
