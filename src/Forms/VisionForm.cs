@@ -278,7 +278,7 @@ namespace MyVision.Forms
                         LogInfo($"通讯[{communicator.Name}]连接成功", LogInfoType.PASS);
                     else
                         LogInfo($"通讯[{communicator.Name}]连接失败,原因是{communicator.Msg}", LogInfoType.ERROR);
-                    GlobalVar.dicCommunicators.TryAdd(communicator.Name, communicator);
+                    AddCommunicator(communicator);
                 }
             }
             catch (Exception ex)
@@ -308,12 +308,22 @@ namespace MyVision.Forms
             }
         }
 
+        /// <summary>
+        /// Kept, and heard by the trigger table.
+        /// </summary>
+        private void AddCommunicator(BaseCommunicator communicator)
+        {
+            communicator.MessageReceived += message => Communicator_MessageReceived(communicator.Name, message);
+            GlobalVar.dicCommunicators.TryAdd(communicator.Name, communicator);
+        }
+
         private void LoadCameras()
         {
             foreach (var camera in SdkCamera.EnumerateCameras())
             {
                 if (!camera.Open())
                     LogInfo($"相机[{camera.Name}]{camera.Msg}", LogInfoType.ERROR);
+                camera.ImageTriggered += Camera_ImageTriggered;
                 GlobalVar.dicCameras.TryAdd(camera.Name, camera);
             }
         }
@@ -339,7 +349,7 @@ namespace MyVision.Forms
                 if (!form.bCreate || form.communicator == null) return;
                 var communicator = form.communicator;
                 while (GlobalVar.dicCommunicators.ContainsKey(communicator.Name)) communicator.Name += "副本";
-                GlobalVar.dicCommunicators.TryAdd(communicator.Name, communicator);
+                AddCommunicator(communicator);
                 if (SaveCommunicators()) LogInfo($"新建通讯[{communicator.Name}]成功", LogInfoType.PASS);
                 else LogInfo($"保存通讯[{communicator.Name}]失败", LogInfoType.ERROR);
             }
