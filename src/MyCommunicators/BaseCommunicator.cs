@@ -29,6 +29,24 @@ namespace MyCommunicators
         protected void OnMessageReceived(string message) => MessageReceived?.Invoke(message);
 
         /// <summary>
+        /// Received bytes as text: UTF-8 when they are valid UTF-8, otherwise one char per byte
+        /// (Latin-1), so that a hex trigger such as "79 00 03 FF" can still be compared by bytes.
+        /// </summary>
+        protected void OnMessageReceived(byte[] data, int count)
+        {
+            string message;
+            try
+            {
+                message = new System.Text.UTF8Encoding(false, true).GetString(data, 0, count);
+            }
+            catch (System.Text.DecoderFallbackException)
+            {
+                message = System.Text.Encoding.GetEncoding(28591).GetString(data, 0, count);
+            }
+            OnMessageReceived(message);
+        }
+
+        /// <summary>
         /// Modbus CRC-16 of the first length bytes, in wire order: the high byte of the result is
         /// sent first, e.g. 01 03 00 00 00 01 gives 0x840A.
         /// </summary>

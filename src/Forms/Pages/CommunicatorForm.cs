@@ -91,10 +91,36 @@ namespace MyVision.Forms.Pages
             this.communicator = communicator;
             this.Subscribe();
         }
-        // TODO(issue 6): the 通讯测试 step's editor.
+        /// <summary>
+        /// The 通讯测试 step's editor: cmbIP picks the communicator, txtPort holds the timeout,
+        /// txtSendMsg the text to send; 发送 tries it and the reply shows in 通讯记录. Closing saves
+        /// the step to path.
+        /// </summary>
         public CommunicatorForm(System.Collections.Concurrent.ConcurrentDictionary<string, BaseCommunicator> dicCommunicators, MyProcesses.Communicators.CommunicatorConfig config, string path)
         {
             InitializeComponent();
+            this.Text = config.strProcessName;
+            txtIP.Visible = false;
+            lblIP.Text = "通讯";
+            lblPort.Text = "超时(ms)";
+            cmbIP.DropDownStyle = ComboBoxStyle.DropDownList;
+            cmbIP.SelectedIndexChanged += (s, e) =>
+            {
+                Unsubscribe();
+                communicator = dicCommunicators.TryGetValue(cmbIP.Text, out var c) ? c : null;
+                Subscribe();
+            };
+            cmbIP.Items.AddRange(dicCommunicators.Keys.ToArray());
+            cmbIP.SelectedItem = config.CommunicatorName;
+            txtPort.Text = config.Timeout.ToString();
+            txtSendMsg.Text = config.SendText;
+            FormClosing += (s, e) =>
+            {
+                config.CommunicatorName = cmbIP.Text;
+                config.SendText = txtSendMsg.Text;
+                if (int.TryParse(txtPort.Text, out int timeout) && timeout > 0) config.Timeout = timeout;
+                config.Save(System.IO.Path.GetDirectoryName(path));
+            };
         }
         private void CommunicatorForm_FormClosing(object sender, FormClosingEventArgs e)
         {
