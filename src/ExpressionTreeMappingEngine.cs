@@ -82,6 +82,15 @@ namespace MyVision
                 if (sourceValueExpression == null)
                     return null;
 
+                // A global variable such as "流程1.Result" is read from IProcess.dicGlobalVars when the
+                // action runs, ahead of a step of that name.
+                var globalVars = Expression.Field(null, typeof(IProcess).GetField(nameof(IProcess.dicGlobalVars)));
+                var globalKey = Expression.Constant(outputPath);
+                sourceValueExpression = Expression.Condition(
+                    Expression.Call(globalVars, typeof(ConcurrentDictionary<string, object>).GetMethod("ContainsKey"), globalKey),
+                    Expression.Property(globalVars, "Item", globalKey),
+                    sourceValueExpression);
+
                 // The target is chosen by property name alone; inputType from the target path is
                 // passed on but not used by any of the setters.
                 var setValueExpression = BuildSetTargetExpression(targetParameter, inputType, inputProperty, sourceValueExpression);

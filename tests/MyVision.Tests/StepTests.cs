@@ -71,10 +71,13 @@ namespace MyVision.Tests
             target.Script = "Outputs[\"两倍\"] = Convert.ToDouble(Inputs[\"面积\"]) * 2;";
             target.Params.Inputs.Add("面积", 0.0);
             target.Params.Inputs.Add("Result", false);
+            target.Params.Inputs.Add("上次结果", false);
+            IProcess.dicGlobalVars["流程0.Result"] = true;
             bll.UpdataInputsAndOutputs("脚本2", target);
             Wire(bll, "脚本2", "Image", "脚本1.Outputs.Image");
             Wire(bll, "脚本2", "面积", "脚本1.Outputs.面积");
             Wire(bll, "脚本2", "Result", "脚本1.Outputs.Result");
+            Wire(bll, "脚本2", "上次结果", "流程0.Result");
             bll.SaveInputs();
 
             Assert.True(bll.Run(), bll.Msg);
@@ -82,6 +85,7 @@ namespace MyVision.Tests
             Assert.Same(source.OutputImage, target.InputImage);
             Assert.Equal(12.5, target.Params.Inputs["面积"]);
             Assert.Equal(true, target.Params.Inputs["Result"]);
+            Assert.Equal(true, target.Params.Inputs["上次结果"]);
             Assert.Equal(25.0, target.Params.Outputs["两倍"]);
             // ProcessRunBll.Run publishes the flow's result; the output picker lists it.
             var tree = All(new ProcessOutputsSelectForm(bll.dicInputsMapping, bll.dicOutputsMapping, "")).OfType<TreeView>().Single();
