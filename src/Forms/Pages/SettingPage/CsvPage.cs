@@ -22,6 +22,8 @@ namespace MyVision.Forms.Pages.SettingPage
             cmbProcess.DropDownStyle = ComboBoxStyle.DropDownList;
             cmbProcess.Width = 200;
             cmbProcess.DropDown += (s, e) => FillProcesses();
+            // Mono shows the list before DropDown fills it, so it is filled when the page shows too.
+            VisibleChanged += (s, e) => FillProcesses();
             cmbProcess.SelectedIndexChanged += (s, e) => ShowOutputs();
             top.Controls.Add(cmbProcess);
 

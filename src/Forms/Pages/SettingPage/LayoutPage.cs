@@ -16,7 +16,7 @@ namespace MyVision.Forms.Pages.SettingPage
 
         public LayoutPage()
         {
-            var header = new TableLayoutPanel { Dock = DockStyle.Top, Height = 24, ColumnCount = 6 };
+            var header = new TableLayoutPanel { Dock = DockStyle.Top, Height = 24, ColumnCount = 6, Padding = new Padding(3, 0, 28, 0) };
             header.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 150F));
             foreach (var percent in new[] { 14.28F, 14.28F, 42.87F, 14.28F, 14.28F })
                 header.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, percent));
@@ -28,6 +28,10 @@ namespace MyVision.Forms.Pages.SettingPage
             rowsPanel.FlowDirection = FlowDirection.TopDown;
             rowsPanel.WrapContents = false;
             rowsPanel.AutoScroll = true;
+            rowsPanel.Resize += (s, e) =>
+            {
+                foreach (Control row in rowsPanel.Controls) row.Width = RowWidth;
+            };
 
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 44, FlowDirection = FlowDirection.RightToLeft };
             var btnSave = new Button { Name = "btnSave", Text = "保存", Size = new Size(100, 34) };
@@ -52,6 +56,8 @@ namespace MyVision.Forms.Pages.SettingPage
         /// <summary>
         /// Reads the current product's layouts into GlobalVar.dicLayout, keyed 0..n-1.
         /// </summary>
+        private int RowWidth => Math.Max(rowsPanel.ClientSize.Width - 25, 400);
+
         public static void LoadLayouts()
         {
             GlobalVar.dicLayout.Clear();
@@ -63,7 +69,7 @@ namespace MyVision.Forms.Pages.SettingPage
 
         private void AddRow(Layout layout)
         {
-            var row = new LayoutSettingControl(layout) { Width = Math.Max(rowsPanel.ClientSize.Width - 25, 807) };
+            var row = new LayoutSettingControl(layout) { Width = RowWidth };
             rows.Add(row, layout);
             rowsPanel.Controls.Add(row);
         }

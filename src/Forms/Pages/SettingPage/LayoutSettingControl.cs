@@ -98,6 +98,9 @@ namespace MyVision.Forms.Pages.SettingPage
 
             cmbProcess.MouseClick += MouseClick;
             cmbInputImage.MouseClick += MouseClick;
+            // Mono raises no MouseClick on a ComboBox; DropDown fills the lists there.
+            cmbProcess.DropDown += MouseClick;
+            cmbInputImage.DropDown += MouseClick;
             cmbProcess.SelectedIndexChanged += SelectedIndexChanged;
             cmbInputImage.SelectedIndexChanged += SelectedIndexChanged;
 
