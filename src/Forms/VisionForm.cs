@@ -222,13 +222,15 @@ namespace MyVision.Forms
             tabControl.TabPages.OfType<MyPage>().FirstOrDefault(p => p.UserControl is ProcessPage && p.Name == name);
 
         /// <summary>
-        /// A flow that fails to load keeps no tab, so its files are not saved over.
+        /// A flow that fails to load keeps no tab and no layout panel, so it neither runs nor has
+        /// its files saved over.
         /// </summary>
         private void AddProcess(string name, ProcessRunBll bll)
         {
             bll.LogInfo = LogInfo;
             if (!bll.Load(out string msg))
             {
+                bll.nodesControl = null;
                 LogInfo($"流程[{name}]加载失败,原因是{msg}", LogInfoType.ERROR);
                 return;
             }

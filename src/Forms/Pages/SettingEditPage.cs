@@ -197,6 +197,9 @@ namespace MyVision.Forms.Pages
         private void LoadData()
         {
             dataGridView.AllowUserToAddRows = false;
+            // Left first, while its column exists: Mono's grid throws when the current cell's
+            // column is cleared away (e.g. after a click on a 关联结果 button).
+            dataGridView.CurrentCell = null;
             dataGridView.Columns.Clear();
             dataGridView.Rows.Clear();
             dataGridView.DataSource = null;
@@ -365,10 +368,16 @@ namespace MyVision.Forms.Pages
                     comboBoxCell2.Items.Add(producrtName);
             }
         }
+        /// <summary>
+        /// Stores the edit at once (header text = key), since the next Paint rebuilds the grid
+        /// from dicProcessSetting. Assumes the row index is still this row's key.
+        /// </summary>
         private void dataGridView_CellEndEdit(object sender, DataGridViewCellEventArgs e)
         {
             int row = e.RowIndex;
             int col = e.ColumnIndex;
+            if (GlobalVar.dicProcessSetting.TryGetValue(row, out var item))
+                item[dataGridView.Columns[col].HeaderText] = dataGridView.Rows[row].Cells[col].Value?.ToString() ?? "";
         }
 
         /// <summary>
