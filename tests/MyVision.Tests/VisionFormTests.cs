@@ -253,7 +253,7 @@ public class VisionFormTests : IDisposable
         {
             Find<ComboBox>(row, "cmbProcess").SelectedItem = "流程1";
             var input = Find<ComboBox>(row, "cmbInputImage");
-            Call(input, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+            Call(input, "OnDropDown", EventArgs.Empty);
             input.SelectedItem = nodes[1];
         }
         Press(page, "保存");
@@ -351,7 +351,9 @@ public class VisionFormTests : IDisposable
         foreach (var product in new[] { "默认产品", "产品B" })
             Drive(() => Menu("menuProducts", "新建产品"), f =>
             {
-                All(f).OfType<ComboBox>().Single().Text = product;
+                var box = All(f).OfType<ComboBox>().Single();
+                Call(box, "OnEnter", EventArgs.Empty);
+                box.SelectedItem = product;
                 Press(f, "删除");
             });
         Tool.ReadStringConfig("产品列表", out products);

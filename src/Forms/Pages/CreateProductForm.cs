@@ -43,6 +43,8 @@ namespace MyVision.Forms.Pages
             // Creating stays off until the test button finds the name unused, and any text change
             // turns it off again, so only a name that passed the check gets created.
             uiButtonCreate.Enabled = false;
+            // Mono's ComboBox never raises MouseClick, so entering the box fills it too.
+            uiComboBoxProducts.Enter += (s, e) => uiComboBoxProducts_MouseClick(s, null);
 
             btnDel.Click += (s, e) =>
             {
@@ -104,7 +106,7 @@ namespace MyVision.Forms.Pages
         {
             uiButtonCreate.Enabled = false;
             uiComboBoxProducts.Items.Clear();
-            // Rebuilt from config on every click so recent creates and deletes show up.
+            // Rebuilt from config on every click (and entry) so recent creates and deletes show up.
             uiComboBoxProducts.Items.Add("无");
             MyTool.Tool.ReadStringConfig("产品列表", out string arrayProduct);
             List<string> list = arrayProduct.Split(',').ToList();
