@@ -253,7 +253,7 @@ public class VisionFormTests : IDisposable
         {
             Find<ComboBox>(row, "cmbProcess").SelectedItem = "流程1";
             var input = Find<ComboBox>(row, "cmbInputImage");
-            Call(input, "OnDropDown", EventArgs.Empty);
+            Call(input, "OnEnter", EventArgs.Empty);
             input.SelectedItem = nodes[1];
         }
         Press(page, "保存");
@@ -282,7 +282,7 @@ public class VisionFormTests : IDisposable
         GlobalVar.dicProcesses["流程1"].nodesControl.AddNode("脚本", new Point(10, 10));
         var page = Settings("pageCsv");
         var flows = All(page).OfType<ComboBox>().Single(c => c.Visible);
-        Call(flows, "OnDropDown", EventArgs.Empty);
+        Call(flows, "OnEnter", EventArgs.Empty);
         flows.SelectedItem = "流程1";
         Drive(() => Press(page, "添加"), Pick("脚本1.Outputs.Result"));
         Press(page, "保存");

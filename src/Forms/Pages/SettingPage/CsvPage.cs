@@ -21,9 +21,8 @@ namespace MyVision.Forms.Pages.SettingPage
             top.Controls.Add(new Label { Text = "流程", AutoSize = true, Margin = new Padding(3, 9, 3, 3) });
             cmbProcess.DropDownStyle = ComboBoxStyle.DropDownList;
             cmbProcess.Width = 200;
-            cmbProcess.DropDown += (s, e) => FillProcesses();
-            // Mono shows the list before DropDown fills it, so it is filled when the page shows too.
-            VisibleChanged += (s, e) => FillProcesses();
+            // On Enter: Mono opens no list that was empty when it started to drop down.
+            cmbProcess.Enter += (s, e) => FillProcesses();
             cmbProcess.SelectedIndexChanged += (s, e) => ShowOutputs();
             top.Controls.Add(cmbProcess);
 

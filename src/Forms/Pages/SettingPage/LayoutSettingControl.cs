@@ -98,9 +98,9 @@ namespace MyVision.Forms.Pages.SettingPage
 
             cmbProcess.MouseClick += MouseClick;
             cmbInputImage.MouseClick += MouseClick;
-            // Mono raises no MouseClick on a ComboBox; DropDown fills the lists there.
-            cmbProcess.DropDown += MouseClick;
-            cmbInputImage.DropDown += MouseClick;
+            // Mono raises no MouseClick on a ComboBox; entering the box fills the lists there.
+            cmbProcess.Enter += MouseClick;
+            cmbInputImage.Enter += MouseClick;
             cmbProcess.SelectedIndexChanged += SelectedIndexChanged;
             cmbInputImage.SelectedIndexChanged += SelectedIndexChanged;
 
