@@ -132,13 +132,20 @@ namespace MyVision.Tests
         }
 
         [Fact]
-        public void HexTrigger_RunsTheFlow_AndRepliesOk()
+        public void HexAndTextTriggers_RunTheFlow_AndReplyOk()
         {
-            Start(Row("服务器", "2"));
+            var text = Row("服务器");
+            text["触发字符"] = "开始检测";
+            text["成功字符"] = "OK";
+            Start(Row("服务器", "2"), text);
             var bll = Flow("流程1", "Outputs[\"编号\"] = \"A01\";");
 
             Assert.Equal("WB_OK", Ask());
             Assert.Equal(1, bll.total);
+            var message = Encoding.UTF8.GetBytes("开始检测\r\n");
+            client.GetStream().Write(message, 0, message.Length);
+            Assert.Equal("OK", Reply());
+            Assert.Equal(2, bll.total);
         }
 
         [Fact]
