@@ -28,6 +28,7 @@ public class VisionFormTests : IDisposable
     {
         Close();
         Environment.SetEnvironmentVariable("VISION_CAMERA_DIR", oldCameraDir);
+        GlobalVar.strProductName = "默认产品";
         try { Directory.Delete(app, true); } catch { }
     }
 
