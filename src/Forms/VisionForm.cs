@@ -289,7 +289,7 @@ namespace MyVision.Forms
             }
         }
 
-        public static bool SaveCommunicators()
+        private static bool SaveCommunicators()
         {
             try
             {

@@ -1,6 +1,4 @@
 using System.IO.Ports;
-using System.Text;
-using System.Threading;
 
 namespace MyCommunicators
 {
@@ -10,38 +8,13 @@ namespace MyCommunicators
     /// ends with its CRC (as 校验发送 sends it) goes out as it is. A reply is raised whole, once
     /// the line has been quiet for a moment.
     /// </summary>
-    public class ModbusRTUMaster : BaseCommunicator
+    public class ModbusRTUMaster : UARTPort
     {
-        private SerialPort port;
-
         public ModbusRTUMaster(string name) : base(name)
         {
         }
 
-        public override bool Connect()
-        {
-            Disconnect();
-            if (!int.TryParse(Convert.ToString(CommunicatorConnections["端口"]), out int baudRate) || baudRate <= 0)
-            {
-                Msg = "波特率无效";
-                return false;
-            }
-            var serial = new SerialPort(Convert.ToString(CommunicatorConnections["地址"]), baudRate);
-            try
-            {
-                serial.Open();
-            }
-            catch (Exception ex)
-            {
-                Msg = "打开串口失败," + ex.Message;
-                return false;
-            }
-            port = serial;
-            new Thread(() => Receive(serial)) { IsBackground = true }.Start();
-            return true;
-        }
-
-        private void Receive(SerialPort serial)
+        protected override void Receive(SerialPort serial)
         {
             var frame = new List<byte>();
             var buffer = new byte[256];
@@ -67,37 +40,15 @@ namespace MyCommunicators
             }
         }
 
-        public override void Disconnect()
-        {
-            port?.Close();
-            port = null;
-        }
-
-        public override bool SendMessage(string message) => SendMessage(Encoding.UTF8.GetBytes(message));
-
         public override bool SendMessage(byte[] data)
         {
-            try
+            int length = data.Length;
+            if (length < 3 || CRC16Calculate(data, length - 2) != (data[length - 2] << 8 | data[length - 1]))
             {
-                if (port == null)
-                {
-                    Msg = "未连接";
-                    return false;
-                }
-                int length = data.Length;
-                if (length < 3 || CRC16Calculate(data, length - 2) != (data[length - 2] << 8 | data[length - 1]))
-                {
-                    ushort crc = CRC16Calculate(data, length);
-                    data = data.Concat(new[] { (byte)(crc >> 8), (byte)crc }).ToArray();
-                }
-                port.Write(data, 0, data.Length);
-                return true;
+                ushort crc = CRC16Calculate(data, length);
+                data = data.Concat(new[] { (byte)(crc >> 8), (byte)crc }).ToArray();
             }
-            catch (Exception ex)
-            {
-                Msg = "发送失败," + ex.Message;
-                return false;
-            }
+            return base.SendMessage(data);
         }
     }
 }

@@ -1,6 +1,4 @@
 using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 
 namespace MyCommunicators
 {
@@ -9,44 +7,19 @@ namespace MyCommunicators
     /// code, data, with or without the CRC) and goes out behind an MBAP header; each reply is
     /// raised RTU-style too: unit id, function code and data, without the rest of the header.
     /// </summary>
-    public class ModbusTCPMaster : BaseCommunicator
+    public class ModbusTCPMaster : TCPClient
     {
-        private TcpClient client;
         private ushort transactionId;
 
         public ModbusTCPMaster(string name) : base(name)
         {
         }
 
-        public override bool Connect()
-        {
-            Disconnect();
-            if (!int.TryParse(Convert.ToString(CommunicatorConnections["端口"]), out int port) || port < 1 || port > 65535)
-            {
-                Msg = "端口号无效";
-                return false;
-            }
-            var tcp = new TcpClient();
-            try
-            {
-                tcp.Connect(Convert.ToString(CommunicatorConnections["地址"]), port);
-            }
-            catch (Exception ex)
-            {
-                tcp.Close();
-                Msg = "连接失败," + ex.Message;
-                return false;
-            }
-            client = tcp;
-            new Thread(() => Receive(tcp)) { IsBackground = true }.Start();
-            return true;
-        }
-
         /// <summary>
         /// Reads whole frames: the 6 header bytes up to the length field, then the length bytes
         /// (unit id and PDU), which are raised.
         /// </summary>
-        private void Receive(TcpClient tcp)
+        protected override void Receive(TcpClient tcp)
         {
             try
             {
@@ -73,47 +46,25 @@ namespace MyCommunicators
             return true;
         }
 
-        public override void Disconnect()
-        {
-            client?.Close();
-            client = null;
-        }
-
-        public override bool SendMessage(string message) => SendMessage(Encoding.UTF8.GetBytes(message));
-
         public override bool SendMessage(byte[] data)
         {
-            try
+            if (data.Length < 2)
             {
-                if (client == null)
-                {
-                    Msg = "未连接";
-                    return false;
-                }
-                if (data.Length < 2)
-                {
-                    Msg = "报文过短";
-                    return false;
-                }
-                // A trailing RTU CRC (as 校验发送 adds) has no place in Modbus TCP.
-                int length = data.Length;
-                if (length > 3 && CRC16Calculate(data, length - 2) == (data[length - 2] << 8 | data[length - 1])) length -= 2;
-                transactionId++;
-                var frame = new byte[6 + length];
-                frame[0] = (byte)(transactionId >> 8);
-                frame[1] = (byte)transactionId;
-                // Bytes 2-3: protocol 0. Bytes 4-5: the length of what follows, unit id included.
-                frame[4] = (byte)(length >> 8);
-                frame[5] = (byte)length;
-                Array.Copy(data, 0, frame, 6, length);
-                client.GetStream().Write(frame, 0, frame.Length);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Msg = "发送失败," + ex.Message;
+                Msg = "报文过短";
                 return false;
             }
+            // A trailing RTU CRC (as 校验发送 adds) has no place in Modbus TCP.
+            int length = data.Length;
+            if (length > 3 && CRC16Calculate(data, length - 2) == (data[length - 2] << 8 | data[length - 1])) length -= 2;
+            transactionId++;
+            var frame = new byte[6 + length];
+            frame[0] = (byte)(transactionId >> 8);
+            frame[1] = (byte)transactionId;
+            // Bytes 2-3: protocol 0. Bytes 4-5: the length of what follows, unit id included.
+            frame[4] = (byte)(length >> 8);
+            frame[5] = (byte)length;
+            Array.Copy(data, 0, frame, 6, length);
+            return base.SendMessage(frame);
         }
     }
 }

@@ -39,7 +39,7 @@ namespace MyCommunicators
             return true;
         }
 
-        private void Receive(TcpClient tcp)
+        protected virtual void Receive(TcpClient tcp)
         {
             var buffer = new byte[4096];
             try

@@ -39,7 +39,7 @@ namespace MyCommunicators
             return true;
         }
 
-        private void Receive(SerialPort serial)
+        protected virtual void Receive(SerialPort serial)
         {
             var buffer = new byte[4096];
             // A timeout lets the thread see that Disconnect closed the port.

@@ -22,13 +22,10 @@ namespace MyProcesses
     }
 
     /// <summary>
-    /// A coordinate frame that a step found (position and angle), handed on to later steps so
-    /// that they work relative to the part.
+    /// A coordinate frame that a step found, handed on to later steps by the mappings so that they
+    /// work relative to the part. The algorithm steps that fill it are not part of this source.
     /// </summary>
     public class Fixture
     {
-        public double Row;
-        public double Column;
-        public double Angle;
     }
 }

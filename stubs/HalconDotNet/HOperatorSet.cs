@@ -134,11 +134,5 @@ namespace HalconDotNet
             lock (image.image)
                 image.image.Save(fileName, imageFormat);
         }
-
-        public static void ReadImage(out HObject image, string fileName)
-        {
-            using (var file = new Bitmap(fileName))
-                image = new HObject(new Bitmap(file));
-        }
     }
 }

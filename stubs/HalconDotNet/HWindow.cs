@@ -12,7 +12,7 @@ namespace HalconDotNet
         internal PointF textPosition;
         internal event Action Changed;
 
-        public HWindow(int width = 512, int height = 512)
+        public HWindow(int width, int height)
         {
             Resize(width, height);
         }

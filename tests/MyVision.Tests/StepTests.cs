@@ -193,12 +193,20 @@ namespace MyVision.Tests
             CogSerializer.SaveObjectToFile(block, FlowFolder(bll) + "VisionPro_Tool1.vpp");
             bll.nodesControl.AddNode("VisionPro_Tool", new Point(10, 10));
             var tool = (VisionProTool)bll.GetSteps()["VisionPro_Tool1"];
-            TAlgorithm.Bitmap2HObject(new Bitmap(8, 6), out HObject image);
+            TAlgorithm.Bitmap2HObject(new Bitmap(200, 800), out HObject image);
             tool.InputImage = image;
 
             Assert.True(tool.Run(), tool.Msg);
             Assert.Equal(3L, tool.Params.Outputs["数量"]);
-            Assert.Equal(new Size(8, 6), ((Bitmap)tool.OutputImage).Size);
+            Assert.Equal(new Size(200, 800), ((Bitmap)tool.OutputImage).Size);
+            // A layout that lists the step under 记录图像 draws its outputs (yellow) over the image,
+            // from a tenth of its height down.
+            var layout = new MyVision.Forms.Pages.SettingPage.Layout { ProcessName = "流程1", InputImage = "VisionPro_Tool1", RecordImage = "VisionPro_Tool1" };
+            Assert.True(bll.GetImage(layout, out _, out HObject record));
+            string file = Path.GetTempFileName();
+            HOperatorSet.WriteImage(record, "png", 0, file);
+            using (var drawn = new Bitmap(file))
+                Assert.Contains(Enumerable.Range(0, 200 * 40).Select(i => drawn.GetPixel(i % 200, 80 + i / 200)), c => c.R > 200 && c.G > 200 && c.B < 80);
 
             Raise(bll.nodesControl, "EditNodeAction", "VisionPro_Tool1");
             Assert.Contains(Application.OpenForms.Cast<Form>(), f => f.Text == "VisionPro_Tool1");

@@ -9,13 +9,11 @@ namespace MyVision.Forms.Pages
     /// </summary>
     public class ProcessControl : UserControl
     {
-        public Layout Layout;
         private readonly Label lblTitle = new Label();
         private readonly UserHSmartWindowControl window = new UserHSmartWindowControl();
 
         public ProcessControl(Layout layout)
         {
-            Layout = layout;
             lblTitle.Dock = DockStyle.Top;
             lblTitle.Height = 24;
             lblTitle.TextAlign = ContentAlignment.MiddleCenter;

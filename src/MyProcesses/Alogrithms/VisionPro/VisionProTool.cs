@@ -8,7 +8,8 @@ namespace MyProcesses.Alogrithms.VisionPro
     /// <summary>
     /// The VisionPro_Tool step: a VisionPro tool block kept in "&lt;step&gt;.vpp" beside the step's
     /// JSON. Run hands the input image to the block's "InputImage" input, then takes its image
-    /// output as OutputImage and every other output into Params.Outputs.
+    /// output as OutputImage and every other output into Params.Outputs; its Record shows those
+    /// outputs as text.
     /// </summary>
     public class VisionProTool : IProcess
     {
@@ -60,6 +61,7 @@ namespace MyProcesses.Alogrithms.VisionPro
             try
             {
                 var bitmap = ToBitmap(InputImage);
+                int height = bitmap?.Height ?? 0;
                 toolBlock.Inputs["InputImage"].Value = bitmap == null ? null : new CogImage24PlanarColor(bitmap);
                 if (!ReferenceEquals(bitmap, InputImage)) bitmap?.Dispose();
                 toolBlock.Run();
@@ -70,6 +72,9 @@ namespace MyProcesses.Alogrithms.VisionPro
                     return false;
                 }
                 CopyOutputs();
+                // The record shows the outputs under the flow's message line.
+                Record = new ObjectRecord();
+                Record.AddMessage(string.Join("\n", Params.Outputs.Select(o => o.Name + ":" + ProcessParams.ConvertToString(o.Value))), "yellow", height / 10, 0);
                 Result = true;
             }
             catch (Exception ex)
