@@ -25,6 +25,7 @@ namespace MyVision.Forms
         private readonly TabControl tabControl = new TabControl();
         private readonly ListBox lstLog = new ListBox();
         private AllProcessesPage allProcessesPage;
+        private SettingEditPage settingEditPage;
 
         public static string CommunicatorsPath => GlobalVar.allProcessPath + "通讯设置.json";
         public static string ProcessSettingPath => GlobalVar.allProcessPath + "流程设置.json";
@@ -118,7 +119,7 @@ namespace MyVision.Forms
 
             allProcessesPage = new AllProcessesPage();
             tabControl.TabPages.Add(allProcessesPage);
-            var settingEditPage = new SettingEditPage { LogInfo = LogInfo };
+            settingEditPage = new SettingEditPage { LogInfo = LogInfo };
             tabControl.TabPages.Add(new MyPage(settingEditPage));
             foreach (var dir in Directory.GetDirectories(GlobalVar.allProcessPath).Select(Path.GetFileName).OrderBy(n => n, new NaturalStringComparer()))
                 GlobalVar.dicProcesses.TryAdd(dir, new ProcessRunBll(dir, GlobalVar.dicCameras, GlobalVar.dicCommunicators));
@@ -403,7 +404,7 @@ namespace MyVision.Forms
                     LogInfo($"流程[{bll.Name}]{msg}", LogInfoType.ERROR);
                 }
             }
-            ok &= SaveAllProcessSetting() & SaveCommunicators() & LayoutPage.Save() & CsvPage.Save();
+            ok &= SaveAllProcessSetting() & SaveCommunicators() & LayoutPage.Save() & CsvPage.Save() & settingEditPage.SaveRunSetting();
             if (ok) LogInfo("保存成功", LogInfoType.PASS);
             else LogInfo("保存失败", LogInfoType.ERROR);
         }

@@ -96,9 +96,11 @@ namespace MyVision.Tests
             Assert.Contains("[相机取图1]相机[相机3]不存在", bll.Msg);
 
             step.strCameraName = "相机2";
+            Assert.True(bll.Run(), bll.Msg);
             Directory.Delete(Path.Combine(cameraDir, "相机2"), true);
             Assert.False(bll.Run());
             Assert.Contains("[相机取图1]相机[相机2]取图失败,原因是", bll.Msg);
+            Assert.Null(step.OutputImage);
         }
 
         [Fact]

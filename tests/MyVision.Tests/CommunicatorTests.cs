@@ -98,6 +98,17 @@ namespace MyVision.Tests
         }
 
         [Fact]
+        public void CreateForm_EnteringThePortBox_ListsThePortsAfresh()
+        {
+            var form = new CreateCommunicatorForm();
+            var ports = Field<ComboBox>(form, "uiComboBoxPort");
+            ports.Items.Add("COM99");
+            typeof(Control).GetMethod("OnEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ports, new object[] { EventArgs.Empty });
+            Assert.Equal(new RJCP.IO.Ports.SerialPortStream().GetPortNames(), ports.Items.Cast<string>());
+            form.Dispose();
+        }
+
+        [Fact]
         public void Connect_FailsWithReason()
         {
             int port = FreePort();

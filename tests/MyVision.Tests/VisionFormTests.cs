@@ -298,6 +298,21 @@ public class VisionFormTests : IDisposable
     }
 
     [Fact]
+    public void MenuSave_WritesTheRunSettingsThePageShows_OrThoseLoadedWhenNeverShown()
+    {
+        Open();
+        Get<ToolStripMenuItem>(form, "menuSave").PerformClick();
+        Restart();
+        Assert.Equal(app + "CSV", GlobalVar.strCsvPath);
+
+        All(Settings("pageSetting")).OfType<TextBox>().Single(t => t.Visible).Text = app + "表格";
+        Get<ToolStripMenuItem>(form, "menuSave").PerformClick();
+        GlobalVar.strCsvPath = string.Empty;
+        Restart();
+        Assert.Equal(app + "表格", GlobalVar.strCsvPath);
+    }
+
+    [Fact]
     public void NewCommunicator_IsKeptConnectedAndSaved_AndItsMenuItemOpensItsWindow()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);

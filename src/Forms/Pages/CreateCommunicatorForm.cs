@@ -389,6 +389,8 @@ namespace MyVision.Forms.Pages
             uiComboBoxPort.Size = new Size(205, 24);
             uiComboBoxPort.TabIndex = 11;
             uiComboBoxPort.MouseClick += uiComboBoxPort_MouseClick;
+            // Mono's ComboBox never raises MouseClick, so entering the box fills it too.
+            uiComboBoxPort.Enter += (s, e) => uiComboBoxPort_MouseClick(s, null);
             // 
             // uiIPTextBox
             // 

@@ -35,6 +35,15 @@ namespace MyVision.Forms.Pages
         }
 
         /// <summary>
+        /// Writes the run settings as 运行设置 shows them; a page never shown loads them first.
+        /// </summary>
+        public bool SaveRunSetting()
+        {
+            RunSettingPage.LoadFromJson("");
+            return RunSettingPage.Save();
+        }
+
+        /// <summary>
         /// Runs on every repaint. It clears and rebuilds the flow list and the grid from the global
         /// dictionaries each time, so anything shown here must already be stored in those
         /// dictionaries.

@@ -22,6 +22,7 @@ namespace MyProcesses.Cameras
         {
             Msg = string.Empty;
             Result = false;
+            OutputImage = null;
             if (dicCameras == null || !dicCameras.TryGetValue(strCameraName ?? string.Empty, out var camera) || camera == null)
             {
                 Msg = $"相机[{strCameraName}]不存在";
