@@ -16,8 +16,9 @@ public class ObservableConcurrentDictionary<TKey, TValue>
     {
     }
 
-    // 原始字典对象
-    public readonly ConcurrentDictionary<TKey, TValue> Items = new();
+    // 原始字典对象，字符串类型的键忽略大小写
+    public readonly ConcurrentDictionary<TKey, TValue> Items =
+        new(IsStringKey ? (IEqualityComparer<TKey>)StringComparer.OrdinalIgnoreCase : EqualityComparer<TKey>.Default);
 
     // 实现 IDictionary<TKey, TValue> 接口成员
     public ICollection<TKey> Keys => Items.Keys;
@@ -32,10 +33,11 @@ public class ObservableConcurrentDictionary<TKey, TValue>
         get => Items.TryGetValue(key, out var value) ? value : default!;
         set
         {
-            // The setter only overwrites existing keys. Assigning a new key is silently ignored
-            // and raises no event.
-            if (Items.ContainsKey(key))
-                Items[key] = value;
+            // A new key is added (Added), an existing one overwritten (Updated).
+            bool existed = Items.TryGetValue(key, out var oldValue);
+            Items[key] = value;
+            OnDictionaryChanged(existed ? DictionaryChangeType.Updated : DictionaryChangeType.Added,
+                key, key, value, oldValue!);
         }
     }
 
@@ -72,8 +74,8 @@ public class ObservableConcurrentDictionary<TKey, TValue>
     // 原子添加操作（已存在则更新）
     public bool TryAdd(TKey key, TValue value)
     {
-        // Updating an existing key returns true but raises no event. The check and the write are
-        // separate steps, so this path is not atomic.
+        // Updating an existing key returns true but raises no event. A key added by another
+        // thread between the check and the add is updated the same way.
         if (Items.ContainsKey(key))
         {
             Items[key] = value; // 更新现有值
@@ -89,7 +91,8 @@ public class ObservableConcurrentDictionary<TKey, TValue>
             return true;
         }
 
-        return false;
+        Items[key] = value;
+        return true;
     }
 
     // 原子移除操作
@@ -109,9 +112,13 @@ public class ObservableConcurrentDictionary<TKey, TValue>
     {
         if (Items.TryRemove(oldKey, out var value))
         {
-            // The key change is not atomic. If newKey already exists, TryAdd fails, the value is
-            // dropped, and Renamed is still raised.
-            Items.TryAdd(newKey, value);
+            // The key change is not atomic. If newKey already exists, the entry goes back under
+            // oldKey and nothing is renamed.
+            if (!Items.TryAdd(newKey, value))
+            {
+                Items.TryAdd(oldKey, value);
+                return false;
+            }
             OnDictionaryChanged(
                 DictionaryChangeType.Renamed,
                 newKey, oldKey,
@@ -138,8 +145,8 @@ public class ObservableConcurrentDictionary<TKey, TValue>
 
     public bool ContainsKey(TKey key)
     {
-        // Only ContainsKey ignores case. The indexer, TryGetValue and Remove stay case-sensitive,
-        // so "A" may be found here but not fetched.
+        // Items ignores case for string keys too, so the indexer, TryGetValue and Remove find
+        // the key this finds.
         if (IsStringKey && key is string searchKey)
         {
             // This scans every key, O(n), where the plain lookup is a hash lookup.

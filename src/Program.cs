@@ -15,15 +15,15 @@ namespace MyVision
     internal static class Program
     {
         /// <summary>
-        /// Created with initiallyOwned true, so the first process already owns it. The WaitOne
-        /// below then succeeds again on the same thread, and a second copy gets false.
+        /// Created unowned, so the WaitOne below takes it once and the single release frees it; a
+        /// second copy gets false.
         /// </summary>
-        private static readonly Mutex mutex = new(true, "VisionSystemMutex");
+        private static readonly Mutex mutex = new(false, "VisionSystemMutex");
         /// <summary>
-        /// GetTempFileName creates an empty file. Appending ".bat" names a different file, so the
-        /// empty one is left behind in the temp folder.
+        /// A random name in the temp folder; no file is created until the bat is written, and the
+        /// bat deletes itself when it has run.
         /// </summary>
-        private static string batFile = Path.GetTempFileName() + ".bat";
+        private static string batFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".bat");
 
         [STAThread]
         static void Main()
@@ -92,13 +92,13 @@ namespace MyVision
 
                         VisionForm form = new();
                         // Blocks until the main window closes. Exceptions escaping the message
-                        // loop are swallowed by the empty catch below, so the mutex release after
+                        // loop are logged and shown by the catch below, so the mutex release after
                         // it still runs.
                         Application.Run(form);
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        // ignored
+                        HandleException(ex);
                     }
 
                     mutex.ReleaseMutex();
@@ -133,7 +133,8 @@ namespace MyVision
                 using (StreamWriter sw = new StreamWriter(batFile, false, Encoding.Default))
                 {
                     sw.WriteLine("@echo off");
-                    sw.WriteLine("pause");
+                    sw.WriteLine("pause <nul");
+                    sw.WriteLine("del \"%~f0\"");
                 }
 
                 Console.WriteLine("BAT 文件已创建: " + batFile);

@@ -93,9 +93,8 @@ namespace MyTool
 
             Encoding Encoding = Encoding.UTF8;
 
-            // An empty path selects IniFilePath. A null path takes the second branch too, and a
-            // null value writes nothing.
-            if (path != "" && value != null)
+            // An empty or null path selects IniFilePath, and a null value writes nothing.
+            if (!string.IsNullOrEmpty(path) && value != null)
             {
 
                 WritePrivateProfileString(section.Trim(), key.Trim(), value.ToString(), path);
@@ -140,8 +139,10 @@ namespace MyTool
         public string GetValue(string section, string key, string path = "")
         {
             StringBuilder temp = new StringBuilder(255);
-            // A relative path fails the full-path check, so the read falls back to IniFilePath.
-            // The write in SetValue still uses the given path.
+            // A relative path is taken under the startup folder, so the read and the default
+            // written below use the same file.
+            if (!string.IsNullOrEmpty(path))
+                path = Path.GetFullPath(Path.Combine(Application.StartupPath, path));
             if (path != "" && path != null && GetValidFilePath(path).Item1)
                 GetPrivateProfileString(section.Trim(), key.Trim(), string.Empty, temp, temp.Capacity, path);
             else if (GetValidFilePath(IniFilePath).Item1)

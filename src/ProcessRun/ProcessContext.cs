@@ -442,8 +442,8 @@ namespace MyVision.ProcessRun
                 string ProcessName = layout.ProcessName;
                 string InputImageLabel = layout.InputImage;
                 string ImageResult1 = layout.RecordImage1;
-                string ImageResult2 = layout.RecordImage1;
-                string ImageResult3 = layout.RecordImage1;
+                string ImageResult2 = layout.RecordImage2;
+                string ImageResult3 = layout.RecordImage3;
                 string[] arr = new string[0];
                 string key = string.Empty, name = string.Empty, strValue = string.Empty;
 
