@@ -73,6 +73,30 @@ namespace MyVision.Tests
             Field<Button>(form, "btnRuleSend").PerformClick();
             // 0x84 is not UTF-8, so the frame arrives one char per byte.
             Assert.Equal(new byte[] { 0x01, 0x03, 0, 0, 0, 0x01, 0x84, 0x0A }, Encoding.GetEncoding(28591).GetBytes(Await(atServer)));
+
+            // One digit a byte goes out as the same frame.
+            Field<TextBox>(form, "txtSendMsg").Text = "1 3 0 0 0 1";
+            atServer = Next(server);
+            Field<Button>(form, "btnRuleSend").PerformClick();
+            Assert.Equal(new byte[] { 0x01, 0x03, 0, 0, 0, 0x01, 0x84, 0x0A }, Encoding.GetEncoding(28591).GetBytes(Await(atServer)));
+
+            // Text that is not hex bytes is refused with a message.
+            Field<TextBox>(form, "txtSendMsg").Text = "开始 检测";
+            string shown = null;
+            using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    var box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                    if (box == null) return;
+                    timer.Stop();
+                    shown = box.Text;
+                    box.Close();
+                };
+                timer.Start();
+                Field<Button>(form, "btnRuleSend").PerformClick();
+            }
+            Assert.Equal("异常", shown);
             form.Close();
             client.Disconnect();
             server.Disconnect();
@@ -88,6 +112,7 @@ namespace MyVision.Tests
             Field<TextBox>(form, "uiIPTextBox").Text = "127.0.0.1";
             Field<TextBox>(form, "uiTextBoxPort").Text = port.ToString();
             Field<Button>(form, "uiButtonTest").PerformClick();
+            Assert.True(Field<RadioButton>(form, "rButtonUART").Enabled);
             Field<Button>(form, "uiButtonCreate").PerformClick();
             Assert.True(form.bCreate, form.communicator.Msg);
             var client = Make(new TCPClient("客户端"), "127.0.0.1", port);

@@ -88,10 +88,17 @@ namespace MyVision.Tests
             Assert.Equal(true, target.Params.Inputs["上次结果"]);
             Assert.Equal(25.0, target.Params.Outputs["两倍"]);
             // ProcessRunBll.Run publishes the flow's result; the output picker lists it.
-            var tree = All(new ProcessOutputsSelectForm(bll.dicInputsMapping, bll.dicOutputsMapping, "")).OfType<TreeView>().Single();
+            var picker = new ProcessOutputsSelectForm(bll.dicInputsMapping, bll.dicOutputsMapping, "");
+            var tree = All(picker).OfType<TreeView>().Single();
             var globals = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "全局变量").Nodes.Cast<TreeNode>().Select(n => n.Text).ToList();
             Assert.Contains("流程1.Result", globals);
             Assert.Contains("流程1.Msg", globals);
+            // A step's Outputs group is no variable: 确定 returns nothing for it.
+            picker.Show();
+            tree.SelectedNode = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "脚本1").Nodes.Cast<TreeNode>().Single(n => n.Text == "Outputs");
+            Click(picker, "确定");
+            Assert.Equal(string.Empty, picker.SelectedOutput);
+            picker.Close();
         }
 
         [Fact]

@@ -348,16 +348,31 @@ public class VisionFormTests : IDisposable
         Drive(() => Menu("menuProducts", "新建产品"), f =>
         {
             var create = All(f).OfType<Button>().Single(b => b.Text == "创建");
+            All(f).OfType<TextBox>().Single().Text = "";
+            Press(f, "测试");
+            Assert.False(create.Enabled);
             All(f).OfType<TextBox>().Single().Text = "默认产品";
             Press(f, "测试");
             Assert.False(create.Enabled);
             All(f).OfType<TextBox>().Single().Text = "产品B";
             Press(f, "测试");
             create.PerformClick();
-        }, Answer("OK", "异常"), f => { });
+        }, Answer("OK", "异常"), Answer("OK", "异常"), f => { });
         Assert.True(File.Exists(Product("产品B") + @"流程1\default.nds"));
         Tool.ReadStringConfig("产品列表", out string products);
         Assert.Equal("默认产品,产品B", products);
+
+        // The product in use is not deleted.
+        Drive(() => Menu("menuProducts", "新建产品"), f =>
+        {
+            var box = All(f).OfType<ComboBox>().Single();
+            Call(box, "OnEnter", EventArgs.Empty);
+            box.SelectedItem = "默认产品";
+            Press(f, "删除");
+        }, Answer("OK", "异常"));
+        Tool.ReadStringConfig("产品列表", out products);
+        Assert.Equal("默认产品,产品B", products);
+        Assert.True(Directory.Exists(Product()));
 
         Directory.CreateDirectory(Product("产品B") + "流程2");
         Menu("menuProducts", "产品B");

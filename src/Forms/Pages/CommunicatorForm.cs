@@ -49,7 +49,7 @@ namespace MyVision.Forms.Pages
             //串口通讯
             if (communicator is UARTPort)
             {
-                SerialPortStream ports = new SerialPortStream();
+                using SerialPortStream ports = new SerialPortStream();
                 var portNames = ports.GetPortNames();
                 for (int i = 0; i < portNames.Length; i++)
                 {
@@ -228,9 +228,20 @@ namespace MyVision.Forms.Pages
             var msg = txtSendMsg.Text;
 
             // 1. 解析数据
-            byte[] data = msg.Split(' ', StringSplitOptions.RemoveEmptyEntries)
-                             .Select(hex => Convert.ToByte(hex, 16))
-                             .ToArray();
+            byte[] data;
+            try
+            {
+                data = msg.Split(' ', StringSplitOptions.RemoveEmptyEntries)
+                          .Select(hex => Convert.ToByte(hex, 16))
+                          .ToArray();
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("发送内容须为空格分隔的十六进制字节,如 01 03 00 00 00 01", "异常");
+                return;
+            }
+            // Written back two digits a byte, so "1 3" is sent as the 01 03 its checksum covers.
+            msg = string.Join(" ", data.Select(b => b.ToString("X2")));
 
             // 2. 计算 CRC16
             ushort crc = BaseCommunicator.CRC16Calculate(data, data.Length);

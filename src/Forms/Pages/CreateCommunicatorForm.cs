@@ -50,6 +50,7 @@ namespace MyVision.Forms.Pages
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
 
             if (communicator == null) communicator = new UARTPort("UART串口");
+            this.communicator = communicator;
 
             rButtonUART.CheckedChanged += rButton_CheckedChanged;
             rButtonTCPServer.CheckedChanged += rButton_CheckedChanged;
@@ -130,6 +131,8 @@ namespace MyVision.Forms.Pages
                 communicator.Disconnect();
             }
             else MessageBox.Show("初始化通讯口失败,原因是:" + communicator.Msg, "异常");
+            // The link type can be changed again once the test is over.
+            rButtonUART.Enabled = rButtonTCPServer.Enabled = rButtonTCPClient.Enabled = rButtonMonitor.Enabled = true;
         }
 
         /// <summary>
@@ -232,7 +235,7 @@ namespace MyVision.Forms.Pages
             uiButtonCreate.Enabled = false;
             uiComboBoxPort.Text = string.Empty;
             uiComboBoxPort.Items.Clear();
-            SerialPortStream serialPortStream = new SerialPortStream();
+            using SerialPortStream serialPortStream = new SerialPortStream();
             string[] ports = serialPortStream.GetPortNames();
             for (int i = 0; i < ports.Length; i++)
             {

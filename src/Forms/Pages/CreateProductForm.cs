@@ -54,15 +54,26 @@ namespace MyVision.Forms.Pages
                 if (!string.IsNullOrEmpty(uiComboBoxProducts.Text) && list.Count > 1)
                 {
                     // The "无" entry in the dropdown is not in the saved list unless a product has
-                    // that name, so choosing it deletes nothing.
-                    if (list.Contains(uiComboBoxProducts.Text))
+                    // that name, so choosing it deletes nothing. The loaded product is never deleted.
+                    if (uiComboBoxProducts.Text == GlobalVar.strProductName)
+                        MessageBox.Show("不能删除当前产品[" + uiComboBoxProducts.Text + "]!", "异常");
+                    else if (list.Contains(uiComboBoxProducts.Text))
                     {
-                        list.Remove(uiComboBoxProducts.Text);
-                        MyTool.Tool.WriteConfig("产品列表", string.Join(",", list));
-                        // The saved list is rewritten before the folder is removed, so if this
-                        // delete throws, the folder remains but is no longer listed.
-                        Directory.Delete(Path.Combine(GlobalVar.strApplicationPath + @"所有产品\", uiComboBoxProducts.Text), true);
-                        this.Close();
+                        try
+                        {
+                            // The folder goes first (a missing one is skipped), so a failed delete
+                            // leaves the product listed.
+                            string folder = Path.Combine(GlobalVar.strApplicationPath + @"所有产品\", uiComboBoxProducts.Text);
+                            if (Directory.Exists(folder))
+                                Directory.Delete(folder, true);
+                            list.Remove(uiComboBoxProducts.Text);
+                            MyTool.Tool.WriteConfig("产品列表", string.Join(",", list));
+                            this.Close();
+                        }
+                        catch (Exception ex)
+                        {
+                            MessageBox.Show("删除产品[" + uiComboBoxProducts.Text + "]失败,原因是:" + ex.Message, "异常");
+                        }
                     }
                 }
             };
@@ -74,7 +85,11 @@ namespace MyVision.Forms.Pages
             uiButtonCreate.Enabled = false;
             MyTool.Tool.ReadStringConfig("产品列表", out string arrayProduct);
             List<string> list = arrayProduct.Split(',').ToList();
-            if (list.Contains(uiTextBoxProductName.Text))
+            // The name becomes a folder and an entry of the comma-joined list, so it must not be
+            // empty, hold a comma or match a listed product in any letter case.
+            if (string.IsNullOrWhiteSpace(uiTextBoxProductName.Text) || uiTextBoxProductName.Text.Contains(","))
+                MessageBox.Show("产品名称不能为空或含有逗号!", "异常");
+            else if (list.Contains(uiTextBoxProductName.Text, StringComparer.OrdinalIgnoreCase))
                 MessageBox.Show("产品[" + uiTextBoxProductName.Text + "]已存在!", "异常");
             else
                 uiButtonCreate.Enabled = true;
@@ -91,6 +106,7 @@ namespace MyVision.Forms.Pages
                 List<string> list = arrayProduct.Split(',').ToList();
                 list.Add(uiTextBoxProductName.Text);
                 MyTool.Tool.WriteConfig("产品列表", string.Join(",", list));
+                bCreate = true;
                 MessageBox.Show("创建产品[" + uiTextBoxProductName.Text + "]成功!");
                 this.Close();
             }

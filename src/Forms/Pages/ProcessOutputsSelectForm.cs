@@ -85,9 +85,10 @@ namespace MyVision.Forms.Pages
                 return;
             }
 
-            // Top-level nodes, the global group and each step, keep the dialog open; any node with
-            // a parent is returned.
-            if (treeViewOutputs.SelectedNode.Parent != null)
+            // Top-level nodes (the global group and each step) and a step's Inputs/Outputs groups
+            // keep the dialog open; a global variable or a step's variable is returned.
+            var parent = treeViewOutputs.SelectedNode.Parent;
+            if (parent != null && (parent.Parent != null || parent.Text == "全局变量"))
             {
                 SelectedOutput = treeViewOutputs.SelectedNode.Text;
                 this.Close();

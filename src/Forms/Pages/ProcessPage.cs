@@ -220,8 +220,8 @@ namespace MyVision.Forms.Pages
             }
             catch (Exception ex)
             {
-                // Errors outside the per-file loop only go to the debug output, not to LogInfo.
                 System.Diagnostics.Debug.WriteLine(ex.Message);
+                LogInfo?.Invoke($"流程[{Text}]移除步骤\"{ProcessName}\"失败,原因是{ex.Message}", LogInfoType.ERROR);
             }
         }
 
@@ -346,7 +346,7 @@ namespace MyVision.Forms.Pages
                 // throws before then, the original step stays in the flow unchanged.
                 IProcess c = Steps[ProcessName].Clone() as IProcess;//复制一个
                 //保存输入图片
-                Object i_InputImage = new Object();//输入图像
+                Object i_InputImage = null;//输入图像
                 if (c.InputImage != null)
                 {
                     if (c.InputImage is HalconDotNet.HObject)
@@ -429,6 +429,8 @@ namespace MyVision.Forms.Pages
                             c.InputImage = inputImage.Clone();
                     }
                 }
+                // The step holds its own copy, so the intermediate one is released.
+                (i_InputImage as IDisposable)?.Dispose();
                 //加载列表
                 Steps[ProcessName] = c;//刷新列表
                 this.ProcessRunBll.UpdataInputsAndOutputs(ProcessName, c);
@@ -436,6 +438,7 @@ namespace MyVision.Forms.Pages
             catch (Exception e)
             {
                 System.Diagnostics.Debug.WriteLine(e.Message);
+                LogInfo?.Invoke($"流程[{Text}]步骤\"{ProcessName}\"编辑失败,原因是{e.Message}", LogInfoType.ERROR);
             }
         }
 
