@@ -168,7 +168,9 @@ public class VisionFormTests : IDisposable
     {
         Open();
         Press(Settings(), "新建流程");
+        var tile = All(Settings()).OfType<MyControls.UserItem>().Single();
         Press(Settings(), "新建流程");
+        Assert.True(tile.IsDisposed);
         Assert.Equal(new[] { "主界面", "流程设置", "流程0", "流程1" }, TabTexts);
         Assert.True(File.Exists(Product() + @"流程1\default.nds"));
 
@@ -208,6 +210,13 @@ public class VisionFormTests : IDisposable
         Call(page, "SettingEditPage_Paint", page, null);
         Assert.Equal(new object[] { "T1", "2", "脚本1.Outputs.Result" }, new[] { "TriggerString", "RetestTimes", "ConnectResult" }.Select(c => grid.Rows[0].Cells[c].Value));
 
+        // A repaint amid an edit keeps it.
+        grid.CurrentCell = grid.Rows[1].Cells["TriggerString"];
+        grid.BeginEdit(true);
+        grid.EditingControl.Text = "T2";
+        Call(page, "SettingEditPage_Paint", page, null);
+        Assert.Equal("T2", grid.Rows[1].Cells["TriggerString"].Value);
+
         // The Delete key as on Windows: Mono's grid never raises UserDeletingRow.
         var deleting = new DataGridViewRowCancelEventArgs(grid.Rows[1]);
         Drive(() => Call(grid, "OnUserDeletingRow", deleting), Answer("Yes", "删除确认"));
@@ -218,6 +227,26 @@ public class VisionFormTests : IDisposable
         Restart();
         var row = GlobalVar.dicProcessSetting.Single().Value;
         Assert.Equal(new[] { "流程1", "T1", "2", "脚本1.Outputs.Result" }, new[] { row["流程名"], row["触发字符"], row["重测次数"], row["关联结果"] });
+    }
+
+    [Fact]
+    public void TriggerTable_AfterARowIsDeleted_LinkAndAddReachTheRightRows()
+    {
+        Directory.CreateDirectory(Product() + "流程1");
+        Open();
+        GlobalVar.dicProcesses["流程1"].nodesControl.AddNode("脚本", new Point(10, 10));
+        var page = Settings();
+        Press(page, "添加");
+        Press(page, "添加");
+        var grid = Get<DataGridView>(page, "dataGridView");
+        var deleting = new DataGridViewRowCancelEventArgs(grid.Rows[0]);
+        Drive(() => Call(grid, "OnUserDeletingRow", deleting), Answer("Yes", "删除确认"));
+        grid.Rows.RemoveAt(0);
+
+        Drive(() => Call(grid, "OnCellContentClick", new DataGridViewCellEventArgs(9, 0)), Pick("脚本1.Outputs.Result"));
+        Press(page, "添加");
+        Call(page, "SettingEditPage_Paint", page, null);
+        Assert.Equal(new object[] { "脚本1.Outputs.Result", "未关联" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["ConnectResult"].Value));
     }
 
     [Fact]
@@ -273,6 +302,12 @@ public class VisionFormTests : IDisposable
             using (var bitmap = new Bitmap(app + "shown.bmp"))
                 Assert.Equal(Color.Red.ToArgb(), bitmap.GetPixel(bitmap.Width / 2, bitmap.Height / 2).ToArgb());
         }
+
+        // Once the flow is gone, so are its pictures.
+        GlobalVar.dicProcesses.TryRemove("流程1", out _);
+        main.InitVisionUI();
+        Assert.Empty(main.dicProcessControls);
+        Assert.All(shown, c => Assert.True(c.IsDisposed));
     }
 
     [Fact]

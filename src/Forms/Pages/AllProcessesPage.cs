@@ -37,13 +37,13 @@ namespace MyVision.Forms.Pages
             //检查并去除多余的ProcessControl窗口
             List<string> processKeys = dicProcessControls.Keys.ToList();
             // Iterates a copied key list because entries are removed inside the loop. A control is
-            // dropped when no layout has its title.
+            // dropped, and released, when no layout with its title names an existing process.
             foreach (var p in processKeys)
             {
                 bool flag = false;
                 foreach (var l in GlobalVar.dicLayout.Values)
                 {
-                    if (l.Title == p)
+                    if (l.Title == p && GlobalVar.dicProcesses.ContainsKey(l.ProcessName))
                     {
                         flag = true;
                         break;
@@ -55,6 +55,7 @@ namespace MyVision.Forms.Pages
                     {
                         controlsPanel.Controls.Remove(dicProcessControls[p]);
                         dicProcessControls.TryRemove(p, out ProcessControl processControlText);
+                        processControlText?.Dispose();
                     }
                 }
             }

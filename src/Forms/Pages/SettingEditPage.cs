@@ -52,7 +52,14 @@ namespace MyVision.Forms.Pages
         {
             RunSettingPage.LoadFromJson("");
             // 创建流程
+            // The last paint's tiles are detached and released before new ones are built.
+            var oldItems = uiFlowLayoutPanel1.Controls.OfType<UserItem>().ToList();
             uiFlowLayoutPanel1.Controls.Clear();
+            foreach (var oldItem in oldItems)
+            {
+                RemoveFlowEvent(oldItem);
+                oldItem.Dispose();
+            }
             if (GlobalVar.dicProcesses.Count > 0)
             {
                 // Natural order puts "流程2" before "流程10"; a plain string sort would not.
@@ -152,8 +159,16 @@ namespace MyVision.Forms.Pages
 
                 // 修改调度里面的流程显示名字，人为修改
                 if (GlobalVar.dicProcesses.ContainsKey(oldKey))
+                {
                     if (GlobalVar.dicProcesses[oldKey].Save(out var err))
                         GlobalVar.dicProcesses.TryRename(oldKey, newKey);
+                    else
+                    {
+                        // The flow keeps its name, and so does its tile.
+                        item.Name = oldKey;
+                        LogInfo?.Invoke($"流程[{oldKey}]重命名失败,原因是{err}", LogInfoType.ERROR);
+                    }
+                }
 
                 // 重绘文字
                 item.Refresh();
@@ -350,7 +365,7 @@ namespace MyVision.Forms.Pages
             dataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex] is DataGridViewComboBoxCell comboBoxCell)
             {
                 comboBoxCell.Items.Clear();
-
+                comboBoxCell.Items.Add("无");
                 foreach (string producrtName in GlobalVar.dicProcesses.Keys)
                     comboBoxCell.Items.Add(producrtName);
             }
@@ -379,7 +394,7 @@ namespace MyVision.Forms.Pages
         }
         /// <summary>
         /// Stores the edit at once (header text = key), since the next Paint rebuilds the grid
-        /// from dicProcessSetting. Assumes the row index is still this row's key.
+        /// from dicProcessSetting, whose keys are the row indexes.
         /// </summary>
         private void dataGridView_CellEndEdit(object sender, DataGridViewCellEventArgs e)
         {
@@ -390,8 +405,8 @@ namespace MyVision.Forms.Pages
         }
 
         /// <summary>
-        /// dicProcessSetting is keyed by row index. Remaining keys are not renumbered until the
-        /// save loop rebuilds the dictionary from the grid rows.
+        /// dicProcessSetting is keyed by row index, so the rows after the deleted one move up a
+        /// key.
         /// </summary>
         private void dataGridView_UserDeletingRow(object sender, DataGridViewRowCancelEventArgs e)
         {
@@ -413,6 +428,8 @@ namespace MyVision.Forms.Pages
             {
                 LogInfo?.Invoke($"流程[{nameValue}]删除触发设置", LogInfoType.INFO);
                 GlobalVar.dicProcessSetting.TryRemove(e.Row.Index, out ConcurrentDictionary<string, string> value);
+                for (int i = e.Row.Index + 1; GlobalVar.dicProcessSetting.TryRemove(i, out var next); i++)
+                    GlobalVar.dicProcessSetting[i - 1] = next;
             }
         }
 
@@ -431,7 +448,7 @@ namespace MyVision.Forms.Pages
                     form.ShowDialog();
                     if (!string.IsNullOrEmpty(form.SelectedOutput))
                     {
-                        // Assumes the row index is still this row's key in dicProcessSetting.
+                        // The row index is this row's key in dicProcessSetting.
                         GlobalVar.dicProcessSetting[e.RowIndex]["关联结果"] = form.SelectedOutput;
                         dataGridView.Rows[e.RowIndex].Cells["ConnectResult"].Value = form.SelectedOutput;
                     }
@@ -490,9 +507,8 @@ namespace MyVision.Forms.Pages
 
                 }
 
-                // Uses the grid row index as the key. If rows were skipped above, the keys have
-                // gaps.
-                GlobalVar.dicProcessSetting.TryAdd(row.Index, item);
+                // Keys run 0..n-1 over the rows kept, so a skipped row leaves no gap.
+                GlobalVar.dicProcessSetting.TryAdd(GlobalVar.dicProcessSetting.Count, item);
 
             }
             // 4. 保存到文件
@@ -531,8 +547,7 @@ namespace MyVision.Forms.Pages
             item.TryAdd("关联流程", "");
             item.TryAdd("关联结果", "未关联");
 
-            // With rows 0..n-1, Rows.Count gives the next index n. If that key is already taken,
-            // TryAdd leaves the dictionary unchanged and no row is added.
+            // With rows 0..n-1, Rows.Count gives the next index n.
             GlobalVar.dicProcessSetting.TryAdd(dataGridView.Rows.Count, item);
             LogInfo?.Invoke($"流程[{firstProcess}]新建触发设置", LogInfoType.INFO);
             LoadData();

@@ -18,6 +18,11 @@ namespace MyVision.Forms.Pages.SettingPage
         Layout layout { get; set; } = new Layout();
 
         /// <summary>
+        /// One tip for the row, made on the first hover and released with the row.
+        /// </summary>
+        private ToolTip toolTip;
+
+        /// <summary>
         /// Looked up afresh from the process combo text on each read; null when that text is not a
         /// key, including the blank first item.
         /// </summary>
@@ -211,7 +216,7 @@ namespace MyVision.Forms.Pages.SettingPage
         {
             if (!GlobalVar.dicProcesses.ContainsKey(ProcessName))
                 return;
-            ProcessOutputsSelectForm processOutputSelectForm = new ProcessOutputsSelectForm(GlobalVar.dicProcesses[ProcessName].dicInputsMapping, GlobalVar.dicProcesses[ProcessName].dicOutputsMapping, "");
+            using ProcessOutputsSelectForm processOutputSelectForm = new ProcessOutputsSelectForm(GlobalVar.dicProcesses[ProcessName].dicInputsMapping, GlobalVar.dicProcesses[ProcessName].dicOutputsMapping, "");
             processOutputSelectForm.ShowDialog();
             if (!string.IsNullOrEmpty(processOutputSelectForm.SelectedOutput))
             {
@@ -227,7 +232,7 @@ namespace MyVision.Forms.Pages.SettingPage
             if (box != null)
             {
                 // 显示提示框
-                ToolTip toolTip = new ToolTip
+                toolTip ??= new ToolTip(components ??= new Container())
                 {
                     ToolTipIcon = ToolTipIcon.Info,
                     UseAnimation = true,
@@ -243,7 +248,7 @@ namespace MyVision.Forms.Pages.SettingPage
             // Matches the name of MouseButtons.Right.
             if (e.Button.ToString() == "Right")
             {
-                MyControls.Forms.RenameForm renameForm = new MyControls.Forms.RenameForm(lblName.Text, true);
+                using MyControls.Forms.RenameForm renameForm = new MyControls.Forms.RenameForm(lblName.Text, true);
                 renameForm.ShowDialog();
                 if (renameForm.bRename)
                 {
