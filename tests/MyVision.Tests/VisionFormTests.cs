@@ -272,6 +272,11 @@ public class VisionFormTests : IDisposable
         var page = Settings("pageLayout");
         for (int i = 0; i < 3; i++) Press(page, "添加");
         var rows = All(page).OfType<LayoutSettingControl>().ToList();
+        // Hovering again reuses the row's one tip.
+        var record = Find<TextBox>(rows[0], "txtRecord");
+        Call(record, "OnMouseHover", EventArgs.Empty);
+        Call(record, "OnMouseHover", EventArgs.Empty);
+        Assert.Single(Get<System.ComponentModel.IContainer>(rows[0], "components").Components);
         var name = Find<CheckBox>(rows[0], "lblName");
         name.Checked = true;
         Drive(() => Call(name, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0)), Rename("左"));
