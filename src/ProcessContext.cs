@@ -20,7 +20,7 @@ namespace MyVision
     public class ProcessContext : IFlowContext
     {
         /// <summary>
-        /// Holds the flow's processes keyed by name. GetValue and RunNodeAsync look a process up by
+        /// Holds the flow's processes keyed by name. GetValue and RunNode look a process up by
         /// the map prefix or by the node text, so keys must match those strings exactly.
         /// </summary>
         public ConcurrentDictionary<string, IProcess> dicContext = new ConcurrentDictionary<string, IProcess>();
@@ -328,7 +328,7 @@ namespace MyVision
         /// node always takes branch "0". The flow-wide Result is only ever lowered here, never
         /// raised; 开始 resets it to true.
         /// </summary>
-        void RunNodeAsync(FlowNode node)
+        void RunNode(FlowNode node)
         {
             node.BranchIndex = "0";
             string strName = node.Text;
@@ -391,211 +391,211 @@ namespace MyVision
         #region 算法
 
         /// <summary>
-        /// Every tool node below goes through RunNodeAsync. The attribute's name must equal the key
+        /// Every tool node below goes through RunNode. The attribute's name must equal the key
         /// of its process in dicContext.
         /// </summary>
         [NodeAttribute("相机取图", "通讯", EArrtibuteType.Basic, "相机取图")]
         public void 相机取图(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("通讯测试", "通讯", EArrtibuteType.Basic, "通讯测试")]
         public void 通讯测试(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("T306通讯", "通讯", EArrtibuteType.Basic, "T306通讯")]
         public void T306通讯(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("ModbusRTU", "通讯", EArrtibuteType.Basic, "ModbusRTU")]
         public void ModbusRTU(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("ModbusTCP", "通讯", EArrtibuteType.Basic, "ModbusTCP")]
         public void ModbusTCP(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("模板匹配工具", "算法", EArrtibuteType.Basic, "模板匹配工具")]
         public void 模板匹配工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("多模板匹配工具", "算法", EArrtibuteType.Basic, "多模板匹配工具")]
         public void 多模板匹配工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("斑点工具", "算法", EArrtibuteType.Basic, "斑点工具")]
         public void 斑点工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("读码工具", "算法", EArrtibuteType.Basic, "读码工具")]
         public void 读码工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("找线工具", "算法", EArrtibuteType.Basic, "找线工具")]
         public void 找线工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("找弧工具", "算法", EArrtibuteType.Basic, "找弧工具")]
         public void 找弧工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("OpenCvSharp_模板匹配工具", "OpenCvSharp算法", EArrtibuteType.Basic, "OpenCvSharp_模板匹配工具")]
         public void OpenCvSharp_模板匹配工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("OpenCvSharp_斑点工具", "OpenCvSharp算法", EArrtibuteType.Basic, "OpenCvSharp_斑点工具")]
         public void OpenCvSharp_斑点工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("OpenCvSharp_找线工具", "OpenCvSharp算法", EArrtibuteType.Basic, "OpenCvSharp_找线工具")]
         public void OpenCvSharp_找线工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("单图像处理工具", "图像处理工具", EArrtibuteType.Basic, "单图像处理工具")]
         public void 单图像处理工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("点云转换工具", "图像处理工具", EArrtibuteType.Basic, "点云转换工具")]
         public void 点云转换工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("畸变矫正工具", "图像处理工具", EArrtibuteType.Basic, "畸变矫正工具")]
         public void 畸变矫正工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("YOLO推理工具", "深度学习", EArrtibuteType.Basic, "YOLO推理工具")]
         public void YOLO推理工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("TensorRT推理工具", "深度学习", EArrtibuteType.Basic, "TensorRT推理工具")]
         public void TensorRT推理工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("字符识别工具", "深度学习", EArrtibuteType.Basic, "字符识别工具")]
         public void 字符识别工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("VisionPro_Tool", "自定义工具", EArrtibuteType.Basic, "VisionPro_Tool")]
         public void VisionPro_Tool(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("图标检查工具", "自定义工具", EArrtibuteType.Basic, "图标检查工具")]
         public void 图标检查工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("端口测试工具", "自定义工具", EArrtibuteType.Basic, "端口测试工具")]
         public void 端口测试工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("偏色检查工具", "自定义工具", EArrtibuteType.Basic, "偏色检查工具")]
         public void 偏色检查工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("屏幕检查工具", "自定义工具", EArrtibuteType.Basic, "屏幕检查工具")]
         public void 屏幕检查工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("工序检查工具", "自定义工具", EArrtibuteType.Basic, "工序检查工具")]
         public void 工序检查工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("转产检查工具", "自定义工具", EArrtibuteType.Basic, "转产检查工具")]
         public void 转产检查工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("脚本", "工具", EArrtibuteType.Basic, "脚本")]
         public void 脚本(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("创建绘制工具", "工具", EArrtibuteType.Basic, "创建绘制工具")]
         public void 创建绘制工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("创建固定跟随", "工具", EArrtibuteType.Basic, "创建固定跟随")]
         public void 创建固定跟随(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("创建线段工具", "工具", EArrtibuteType.Basic, "创建线段工具")]
         public void 创建线段工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("创建垂线工具", "工具", EArrtibuteType.Basic, "创建垂线工具")]
         public void 创建垂线工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("线线交点工具", "工具", EArrtibuteType.Basic, "线线交点工具")]
         public void 线线交点工具(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("延时", "工具", EArrtibuteType.Basic, "延时")]
         public void 延时(FlowNode node) 
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         #endregion
@@ -658,7 +658,7 @@ namespace MyVision
                         // runs.
                         if (tool.Params.Outputs.Count >= 2)
                         {
-                            RunNodeAsync(node);
+                            RunNode(node);
                             // A failed script replaces Msg rather than appending to it. Branch
                             // selection still goes ahead.
                             if (!tool.Result)
@@ -740,7 +740,7 @@ namespace MyVision
                         // With a single output, Branch0 must be true or the run fails.
                         if (tool.Params.Outputs.Count >= 1)
                         {
-                            RunNodeAsync(node);
+                            RunNode(node);
                             if (!tool.Result)
                             {
                                 node.Result = false;
@@ -783,7 +783,7 @@ namespace MyVision
         }
 
         #endregion
-        void ax()
+        void ResizeWindowToImage()
         {
             hWindowControl.Size = new System.Drawing.Size(ho_ImageWidth, ho_ImageHeight);
         }

@@ -241,7 +241,7 @@ namespace MyVision.ProcessRun
         /// always continues on its single outgoing branch, even after an exception. A node whose
         /// name has no IProcess entry does nothing and keeps its previous Result.
         /// </summary>
-        private void RunNodeAsync(FlowNode node)
+        private void RunNode(FlowNode node)
         {
             node.BranchIndex = "0";
             string key = node.Text;//获取工序名称
@@ -305,87 +305,87 @@ namespace MyVision.ProcessRun
         [NodeAttribute("相机取图", "通讯", "Basic", "相机取图")]
         public void 相机取图(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("通讯测试", "通讯", "Basic", "通讯测试")]
         public void 通讯测试(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
         [NodeAttribute("T306通讯", "通讯", "Basic", "T306通讯")]
         public void T306通讯(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         //算法
         [NodeAttribute("模板匹配工具", "算法", "Basic", "模板匹配工具")]
         public void 模板匹配工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("多模板匹配工具", "算法", "Basic", "多模板匹配工具")]
         public void 多模板匹配工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("斑点工具", "算法", "Basic", "斑点工具")]
         public void 斑点工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("读码工具", "算法", "Basic", "读码工具")]
         public void 读码工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("找线工具", "算法", "Basic", "找线工具")]
         public void 找线工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         //图像处理
         [NodeAttribute("单图像处理工具", "图像处理工具", "Basic", "单图像处理工具")]
         public void 单图像处理工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("点云转换工具", "图像处理工具", "Basic", "点云转换工具")]
         public void 点云转换工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
         //图像处理
         [NodeAttribute("线线交点工具", "图像处理工具", "Basic", "线线交点工具")]
         public void 线线交点工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         //深度学习
         [NodeAttribute("YOLO推理工具", "深度学习", "Basic", "YOLO推理工具")]
         public void YOLO推理工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("TensorRT推理工具", "深度学习", "Basic", "TensorRT推理工具")]
         public void TensorRT推理工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("字符识别工具", "深度学习", "Basic", "字符识别工具")]
         public void 字符识别工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
 
@@ -393,17 +393,17 @@ namespace MyVision.ProcessRun
         [NodeAttribute("端口测试工具", "自定义工具", "Basic", "端口测试工具")]
         public void 端口测试工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
         [NodeAttribute("工序检查工具", "自定义工具", "Basic", "工序检查工具")]
         public void 工序检查工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
         [NodeAttribute("转产检查工具", "自定义工具", "Basic", "转产检查工具")]
         public void 转产检查工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
 
@@ -411,20 +411,20 @@ namespace MyVision.ProcessRun
         [NodeAttribute("脚本", "工具", "Basic", "脚本")]
         public void 脚本(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
 
         [NodeAttribute("延时", "工具", "Basic", "延时")]
         public void 延时(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
         [NodeAttribute("创建固定跟随", "工具", "Basic", "创建固定跟随")]
         public void 创建固定跟随(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
         #endregion
 

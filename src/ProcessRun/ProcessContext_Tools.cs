@@ -10,7 +10,7 @@ namespace MyVision.ProcessRun
         [NodeAttribute("测试工具", "算法", "Basic", "测试工具")]
         public void 测试工具(FlowNode node)
         {
-            RunNodeAsync(node);
+            RunNode(node);
         }
 
     }
