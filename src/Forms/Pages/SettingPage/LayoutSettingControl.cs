@@ -94,20 +94,20 @@ namespace MyVision.Forms.Pages.SettingPage
 
             // Handlers are attached before the saved values are loaded, so loading fires them and
             // writes the same values back into layout.
-            txtSavePath.TextChanged += TextChanged;
-            txtSavePath.MouseHover += MouseHover;
-            txtSaveNameHead.TextChanged += TextChanged;
-            txtSaveNameHead.MouseHover += MouseHover;
-            txtRecord.TextChanged += TextChanged;
-            txtRecord.MouseHover += MouseHover;
+            txtSavePath.TextChanged += TextBox_TextChanged;
+            txtSavePath.MouseHover += TextBox_MouseHover;
+            txtSaveNameHead.TextChanged += TextBox_TextChanged;
+            txtSaveNameHead.MouseHover += TextBox_MouseHover;
+            txtRecord.TextChanged += TextBox_TextChanged;
+            txtRecord.MouseHover += TextBox_MouseHover;
 
-            cmbProcess.MouseClick += MouseClick;
-            cmbInputImage.MouseClick += MouseClick;
+            cmbProcess.MouseClick += ComboBox_MouseClick;
+            cmbInputImage.MouseClick += ComboBox_MouseClick;
             // Mono raises no MouseClick on a ComboBox; entering the box fills the lists there.
-            cmbProcess.Enter += MouseClick;
-            cmbInputImage.Enter += MouseClick;
-            cmbProcess.SelectedIndexChanged += SelectedIndexChanged;
-            cmbInputImage.SelectedIndexChanged += SelectedIndexChanged;
+            cmbProcess.Enter += ComboBox_MouseClick;
+            cmbInputImage.Enter += ComboBox_MouseClick;
+            cmbProcess.SelectedIndexChanged += ComboBox_SelectedIndexChanged;
+            cmbInputImage.SelectedIndexChanged += ComboBox_SelectedIndexChanged;
 
             // The blank first entry lets the user clear the process choice.
             cmbProcess.Items.Clear();
@@ -129,7 +129,7 @@ namespace MyVision.Forms.Pages.SettingPage
         /// Both lists are rebuilt on every click so that processes or outputs added since the last
         /// click show up.
         /// </summary>
-        private void MouseClick(object sender, EventArgs e)
+        private void ComboBox_MouseClick(object sender, EventArgs e)
         {
             // Dispatch goes by the designer Name, so renaming a control stops its case from
             // matching.
@@ -158,7 +158,7 @@ namespace MyVision.Forms.Pages.SettingPage
         /// <summary>
         /// Only a change of the selected item reaches layout here.
         /// </summary>
-        private void SelectedIndexChanged(object sender, EventArgs e)
+        private void ComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             switch ((sender as ComboBox).Name)
             {
@@ -173,7 +173,7 @@ namespace MyVision.Forms.Pages.SettingPage
             }
         }
 
-        private void TextChanged(object sender, EventArgs e)
+        private void TextBox_TextChanged(object sender, EventArgs e)
         {
             switch ((sender as TextBox).Name)
             {
@@ -200,11 +200,10 @@ namespace MyVision.Forms.Pages.SettingPage
                 dialog.RootFolder = Environment.SpecialFolder.MyComputer;
                 DialogResult result = dialog.ShowDialog();
                 // Cancel or an empty pick leaves the current folder; an accepted one flows to
-                // layout through TextChanged.
+                // layout through TextBox_TextChanged.
                 if (result == DialogResult.OK && !string.IsNullOrWhiteSpace(dialog.SelectedPath))
                 {
-                    string path = dialog.SelectedPath;
-                    txtSavePath.Text = path;
+                    txtSavePath.Text = dialog.SelectedPath;
                 }
             }
         }
@@ -222,14 +221,13 @@ namespace MyVision.Forms.Pages.SettingPage
             {
                 // Appends a braced placeholder, e.g. "Img_" plus output "Result" gives
                 // "Img_{Result}"; each pick adds another.
-                txtSaveNameHead.Text = (txtSaveNameHead.Text + $"{{{processOutputSelectForm.SelectedOutput}}}");
+                txtSaveNameHead.Text = txtSaveNameHead.Text + $"{{{processOutputSelectForm.SelectedOutput}}}";
             }
         }
 
-        private void MouseHover(object sender, EventArgs e)
+        private void TextBox_MouseHover(object sender, EventArgs e)
         {
-            TextBox box = sender as TextBox;
-            if (box != null)
+            if (sender is TextBox box)
             {
                 // 显示提示框
                 toolTip ??= new ToolTip(components ??= new Container())
@@ -245,10 +243,9 @@ namespace MyVision.Forms.Pages.SettingPage
 
         private void lblName_MouseDown(object sender, MouseEventArgs e)
         {
-            // Matches the name of MouseButtons.Right.
-            if (e.Button.ToString() == "Right")
+            if (e.Button == MouseButtons.Right)
             {
-                using MyControls.Forms.RenameForm renameForm = new MyControls.Forms.RenameForm(lblName.Text, true);
+                using RenameForm renameForm = new RenameForm(lblName.Text, true);
                 renameForm.ShowDialog();
                 if (renameForm.bRename)
                 {
