@@ -66,9 +66,8 @@ namespace MyVision.Forms.Pages
                 List<string> keys = GlobalVar.dicProcesses.Keys
                       .OrderBy(k => k, new NaturalStringComparer())
                       .ToList();
-                foreach (var item in keys)
+                foreach (var key in keys)
                 {
-                    var key = item;
                     var passrate = GlobalVar.dicProcesses[key].Rate_OK.ToString() + "%";
 
                     // A return here stops building the remaining items and also skips LoadData.
@@ -105,7 +104,6 @@ namespace MyVision.Forms.Pages
 
             if (string.IsNullOrEmpty(name))
                 return;
-            var configHash = GlobalVar.dicProcesses.GetHashCode();
             GlobalVar.dicProcesses.TryAdd(name, new ProcessRunBll(name, GlobalVar.dicCameras, GlobalVar.dicCommunicators));
             LogInfo?.Invoke($"添加流程[{name}]成功", LogInfoType.PASS);
 
@@ -233,8 +231,8 @@ namespace MyVision.Forms.Pages
             tableNameColumn.HeaderText = "流程名";
             tableNameColumn.Name = "TableName";
             tableNameColumn.Items.Add("无");
-            foreach (string producrtName in GlobalVar.dicProcesses.Keys)
-                tableNameColumn.Items.Add(producrtName);
+            foreach (string processName in GlobalVar.dicProcesses.Keys)
+                tableNameColumn.Items.Add(processName);
             dataGridView.Columns.Add(tableNameColumn);
 
             var triggerComNameColumn = new DataGridViewComboBoxColumn
@@ -358,16 +356,13 @@ namespace MyVision.Forms.Pages
 
         private void dataGridView_CellBeginEdit(object sender, DataGridViewCellCancelEventArgs e)
         {
-            int row = e.RowIndex;
-            int col = e.ColumnIndex;
-
             if (e.ColumnIndex == 0 && dataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex] != null &&
             dataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex] is DataGridViewComboBoxCell comboBoxCell)
             {
                 comboBoxCell.Items.Clear();
                 comboBoxCell.Items.Add("无");
-                foreach (string producrtName in GlobalVar.dicProcesses.Keys)
-                    comboBoxCell.Items.Add(producrtName);
+                foreach (string processName in GlobalVar.dicProcesses.Keys)
+                    comboBoxCell.Items.Add(processName);
             }
 
             // This block also fills columns 3 and 5 with cameras. The next block clears those two
@@ -377,10 +372,10 @@ namespace MyVision.Forms.Pages
             {
                 comboBoxCell1.Items.Clear();
                 comboBoxCell1.Items.Add("无");
-                foreach (string producrtName in GlobalVar.dicCommunicators.Keys)
-                    comboBoxCell1.Items.Add(producrtName);
-                foreach (string producrtName in GlobalVar.dicCameras.Keys)
-                    comboBoxCell1.Items.Add(producrtName);
+                foreach (string comName in GlobalVar.dicCommunicators.Keys)
+                    comboBoxCell1.Items.Add(comName);
+                foreach (string cameraName in GlobalVar.dicCameras.Keys)
+                    comboBoxCell1.Items.Add(cameraName);
             }
 
             if ((e.ColumnIndex == 3 || e.ColumnIndex == 5) && dataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex] != null &&
@@ -388,8 +383,8 @@ namespace MyVision.Forms.Pages
             {
                 comboBoxCell2.Items.Clear();
                 comboBoxCell2.Items.Add("无");
-                foreach (string producrtName in GlobalVar.dicCommunicators.Keys)
-                    comboBoxCell2.Items.Add(producrtName);
+                foreach (string comName in GlobalVar.dicCommunicators.Keys)
+                    comboBoxCell2.Items.Add(comName);
             }
         }
         /// <summary>
@@ -427,7 +422,7 @@ namespace MyVision.Forms.Pages
             else
             {
                 LogInfo?.Invoke($"流程[{nameValue}]删除触发设置", LogInfoType.INFO);
-                GlobalVar.dicProcessSetting.TryRemove(e.Row.Index, out ConcurrentDictionary<string, string> value);
+                GlobalVar.dicProcessSetting.TryRemove(e.Row.Index, out _);
                 for (int i = e.Row.Index + 1; GlobalVar.dicProcessSetting.TryRemove(i, out var next); i++)
                     GlobalVar.dicProcessSetting[i - 1] = next;
             }
@@ -471,29 +466,18 @@ namespace MyVision.Forms.Pages
                     continue;
                 ConcurrentDictionary<string, string> item = new ConcurrentDictionary<string, string>();
                 {
-                    int index = 0;
-                   index = 0;
-                    string tableName = row.Cells[index].Value == null ? "" : row.Cells[index].Value.ToString();
-                    index = 1;
-                    string trigger = row.Cells[index].Value == null ? "" : row.Cells[index].Value.ToString();
-                    index = 2;
-                    string triggerStr = row.Cells[index].Value == null ? "" : row.Cells[index].Value.ToString();
-                    index = 3;
-                    string passCon = row.Cells[index].Value == null ? "" : row.Cells[index].Value.ToString();
-                    index = 4;
-                    string passConStr = row.Cells[index].Value == null ? "" : row.Cells[index].Value.ToString();
-                    index = 5;
-                    string errCon = row.Cells[index].Value == null ? "" : row.Cells[index].Value.ToString();
-                    index = 6;
-                    string errConStr = row.Cells[index].Value == null ? "" : row.Cells[index].Value.ToString();
-                    index = 7;
-                    string retestTimes = row.Cells[index].Value == null ? "" : row.Cells[index].Value.ToString();
-                    index = 8;
-                    string connectProcess = row.Cells[index].Value == null ? "" : row.Cells[index].Value.ToString();
-                    index = 9;
+                    string tableName = row.Cells[0].Value == null ? "" : row.Cells[0].Value.ToString();
+                    string trigger = row.Cells[1].Value == null ? "" : row.Cells[1].Value.ToString();
+                    string triggerStr = row.Cells[2].Value == null ? "" : row.Cells[2].Value.ToString();
+                    string passCon = row.Cells[3].Value == null ? "" : row.Cells[3].Value.ToString();
+                    string passConStr = row.Cells[4].Value == null ? "" : row.Cells[4].Value.ToString();
+                    string errCon = row.Cells[5].Value == null ? "" : row.Cells[5].Value.ToString();
+                    string errConStr = row.Cells[6].Value == null ? "" : row.Cells[6].Value.ToString();
+                    string retestTimes = row.Cells[7].Value == null ? "" : row.Cells[7].Value.ToString();
+                    string connectProcess = row.Cells[8].Value == null ? "" : row.Cells[8].Value.ToString();
                     // An empty result cell is saved as "未关联", matching the default used by
                     // LoadData.
-                    string connectResult = row.Cells[index].Value == null ? "未关联" : row.Cells[index].Value.ToString();
+                    string connectResult = row.Cells[9].Value == null ? "未关联" : row.Cells[9].Value.ToString();
                     item.TryAdd("流程名", tableName);
                     item.TryAdd("触发通讯", trigger);
                     item.TryAdd("触发字符", triggerStr);
