@@ -342,7 +342,6 @@ namespace MyVision
                 if (!File.Exists(allProcessInputsSettingPath))
                 {
                     Debug.WriteLine("文件不存在创建空文件");
-                    var path0 = Path.GetDirectoryName(allProcessInputsSettingPath);
                     SaveInputs();
                     return true;
                 }
@@ -370,7 +369,6 @@ namespace MyVision
         }
         public bool SaveInputs()
         {
-            string json = string.Empty;
             // Camel-case naming applies to object properties, so the Tuple fields are written as
             // "item1"/"item2"; Newtonsoft matches property names case-insensitively when reading
             // them back.
@@ -383,7 +381,7 @@ namespace MyVision
                 }
             };
 
-            json = JsonConvert.SerializeObject(dicInputsMapping, settings);
+            string json = JsonConvert.SerializeObject(dicInputsMapping, settings);
             //  判断路径是否存在
             if (!Directory.Exists(Path.GetDirectoryName(allProcessInputsSettingPath)))
             {
@@ -422,7 +420,6 @@ namespace MyVision
                 if (!File.Exists(allProcessOutputsSettingPath))
                 {
                     Debug.WriteLine("文件不存在创建空文件");
-                    var path0 = Path.GetDirectoryName(allProcessOutputsSettingPath);
                     SaveOutputs();
                     return true;
                 }
@@ -450,7 +447,6 @@ namespace MyVision
         }
         public bool SaveOutputs()
         {
-            string json = string.Empty;
             var settings = new JsonSerializerSettings
             {
                 Formatting = Formatting.Indented,
@@ -460,7 +456,7 @@ namespace MyVision
                 }
             };
 
-            json = JsonConvert.SerializeObject(dicOutputsMapping, settings);
+            string json = JsonConvert.SerializeObject(dicOutputsMapping, settings);
             //  判断路径是否存在
             if (!Directory.Exists(Path.GetDirectoryName(allProcessOutputsSettingPath)))
             {
@@ -527,7 +523,7 @@ namespace MyVision
                     var Object = Activator.CreateInstance(TypeC, new object[] { dicCommunicators.Items }) as CommunicatorConfig;
                     if (Object == null)
                     {
-                        Debug.WriteLine("Cameras not found.");
+                        Debug.WriteLine("Communicators not found.");
                         return false;
                     }
                     Object.Load(ProcessPath);
@@ -554,8 +550,8 @@ namespace MyVision
                     // false, so a fresh script can drive a two-way branch.
                     if (Object is ScriptTool sc)
                     {
-                        if (sc.Params.Outputs.Count() <= 0) sc.Params.Outputs.Add("Branch0", true);
-                        if (sc.Params.Outputs.Count() <= 1) sc.Params.Outputs.Add("Branch1", false);
+                        if (sc.Params.Outputs.Count <= 0) sc.Params.Outputs.Add("Branch0", true);
+                        if (sc.Params.Outputs.Count <= 1) sc.Params.Outputs.Add("Branch1", false);
                     }
                     AddInputsAndOutputs(Object.strProcessName, Object);
                 }
@@ -564,7 +560,7 @@ namespace MyVision
             }
             catch (Exception ex)
             {
-                Debug.WriteLine("AddProcessToList失败,原因是" + ex.Message.ToString());
+                Debug.WriteLine("AddProcessToList失败,原因是" + ex.Message);
                 return false;
             }
         }
@@ -676,9 +672,9 @@ namespace MyVision
                 {
                     if (!string.IsNullOrEmpty(key))
                     {
-                        dicInputsMapping.TryRemove(key, out var s);
-                        dicOutputsMapping.TryRemove(key, out var t);
-                        if (dicProcessS.TryRemove(key, out var lc))
+                        dicInputsMapping.TryRemove(key, out _);
+                        dicOutputsMapping.TryRemove(key, out _);
+                        if (dicProcessS.TryRemove(key, out _))
                             LogInfo?.Invoke(string.Format("流程[{0}]移除步骤[{1}]", Name, key), LogInfoType.INFO);
                         else
                             LogInfo?.Invoke(string.Format("流程[{0}]移除步骤[{1}]失败", Name, key), LogInfoType.WARN);
@@ -726,7 +722,7 @@ namespace MyVision
             var dicProcessS = GetSteps();
             if (!dicProcessS.ContainsKey(oldName)) return;
             var process = dicProcessS[oldName];
-            dicProcessS.TryRemove(oldName, out var sss);
+            dicProcessS.TryRemove(oldName, out _);
             dicProcessS.TryAdd(newName, process);
             Rename(process, newName);
             ConcurrentDictionary<string, List<Tuple<string, string>>> newInputsMapping = new ConcurrentDictionary<string, List<Tuple<string, string>>>();
@@ -742,8 +738,8 @@ namespace MyVision
                         string[] oldKeyParts = mapping.Item1.Split('.');
                         var view = oldKeyParts[0];
                         var io = oldKeyParts[1];
-                        var name = (oldKeyParts[2]);
-                        string newKey = "";
+                        var name = oldKeyParts[2];
+                        string newKey;
                         if (view == oldName) newKey = newName + "." + io + "." + name;
                         else newKey = mapping.Item1;
                         newList.Add(Tuple.Create(newKey, mapping.Item2));
@@ -761,9 +757,6 @@ namespace MyVision
                             newList.Add(mapping);
                             continue;
                         }
-                        var view = oldKeyParts[0];
-                        var io = oldKeyParts[1];
-                        var name = (oldKeyParts[2]);
                         string[] newValueParts = mapping.Item2.Split(".");
                         if (newValueParts.Length < 3)
                         {
@@ -772,7 +765,7 @@ namespace MyVision
                         }
                         var newView = newValueParts[0];
                         var newIo = newValueParts[1];
-                        var newParamName = (newValueParts[2]);
+                        var newParamName = newValueParts[2];
 
                         if (newView == oldName)
                         {
@@ -801,7 +794,7 @@ namespace MyVision
                         }
                         var view = oldKeyParts[0];
                         var io = oldKeyParts[1];
-                        var name = (oldKeyParts[2]);
+                        var name = oldKeyParts[2];
 
                         if (view == oldName)
                         {
