@@ -22,10 +22,8 @@ namespace MyVision.Forms.Pages
         public ProcessPage(string Name, ProcessRunBll ProcessRunBll)
         {
             InitializeComponent();
-            this.Text = "ProcessPage";
             this.Name = Name;
             this.ProcessRunBll = ProcessRunBll;
-            Name = ProcessRunBll.Name;
             this.Text = ProcessRunBll.Name;
             this.splitContainer1.Panel1.Controls.Add(UserHSmartWindowControl);
             UserHSmartWindowControl.Dock = DockStyle.Fill;
@@ -251,8 +249,7 @@ namespace MyVision.Forms.Pages
                 string oriPath = GlobalVar.allProcessPath + Text + @"\" + oriName + ".json";
                 string newPath = GlobalVar.allProcessPath + Text + @"\" + newName + ".json";
                 string directory = Path.GetDirectoryName(oriPath);
-                string[] files = new string[0];
-                files = Directory.GetFiles(directory, oriName + ".*");
+                string[] files = Directory.GetFiles(directory, oriName + ".*");
                 // Files are moved one at a time. On a clash or an error the method returns: files
                 // already moved keep the new name, and ProcessRunBll.Rename is not called.
                 foreach (var file in files)
@@ -349,38 +346,34 @@ namespace MyVision.Forms.Pages
                 Object i_InputImage = null;//输入图像
                 if (c.InputImage != null)
                 {
-                    if (c.InputImage is HalconDotNet.HObject)
+                    if (c.InputImage is HalconDotNet.HObject hImage)
                     {
-                        var inputImage = c.InputImage as HalconDotNet.HObject;
-                        if (inputImage != null && inputImage.IsInitialized())
-                            i_InputImage = inputImage.CopyObj(1, -1);
+                        if (hImage.IsInitialized())
+                            i_InputImage = hImage.CopyObj(1, -1);
                     }
-                    else if (c.InputImage is OpenCvSharp.Mat)
+                    else if (c.InputImage is OpenCvSharp.Mat mat)
                     {
-                        var inputImage = c.InputImage as OpenCvSharp.Mat;
-                        if (inputImage != null && inputImage.Empty() == false)
-                            i_InputImage = inputImage.Clone();
+                        if (mat.Empty() == false)
+                            i_InputImage = mat.Clone();
                     }
-                    else if (c.InputImage is System.Drawing.Bitmap)
+                    else if (c.InputImage is System.Drawing.Bitmap bitmap)
                     {
-                        var inputImage = c.InputImage as System.Drawing.Bitmap;
-                        if (inputImage != null)
-                            i_InputImage = inputImage.Clone();
+                        i_InputImage = bitmap.Clone();
                     }
                 }
                 // Both the type-name text and the runtime type must match before the camera editor
                 // is chosen. Otherwise the later branches are tried.
-                if (strType.Contains("CameraConfig") && c is CameraConfig)
+                if (strType.Contains("CameraConfig") && c is CameraConfig cameraConfig)
                 {
-                    CameraForm Form = new CameraForm(GlobalVar.dicCameras.Items, c as CameraConfig, path);
+                    CameraForm Form = new CameraForm(GlobalVar.dicCameras.Items, cameraConfig, path);
                     Form.ShowDialog();
                     if (!c.Load(path))//编辑后Load下参数
                         LogInfo?.Invoke($"流程[{Text}]步骤\"{ProcessName}\"加载失败了", LogInfoType.ERROR);
                     c.strProcessName = ProcessName;
                 }
-                else if (strType.Contains("Communicators") && c is CommunicatorConfig)
+                else if (strType.Contains("Communicators") && c is CommunicatorConfig communicatorConfig)
                 {
-                    CommunicatorForm Form = new CommunicatorForm(GlobalVar.dicCommunicators.Items, c as CommunicatorConfig, path);
+                    CommunicatorForm Form = new CommunicatorForm(GlobalVar.dicCommunicators.Items, communicatorConfig, path);
                     Form.ShowDialog();
                     if (!c.Load(path))//编辑后Load下参数
                         LogInfo?.Invoke($"流程[{Text}]步骤\"{ProcessName}\"加载失败了", LogInfoType.ERROR);
@@ -388,8 +381,7 @@ namespace MyVision.Forms.Pages
                 }
                 else//剩下就是VP和杂项工具
                 {
-                    VisionProTool form = c as VisionProTool;
-                    if (form != null)
+                    if (c is VisionProTool form)
                     {
                         form.InputImage = i_InputImage;
                         // The VisionPro branch is non-modal and does not reload from disk. The
@@ -410,23 +402,19 @@ namespace MyVision.Forms.Pages
                 //加载输入图片
                 if (i_InputImage != null)
                 {
-                    if (i_InputImage is HalconDotNet.HObject)
+                    if (i_InputImage is HalconDotNet.HObject hImage)
                     {
-                        var inputImage = i_InputImage as HalconDotNet.HObject;
-                        if (inputImage != null && inputImage.IsInitialized())
-                            c.InputImage = inputImage.CopyObj(1, -1);
+                        if (hImage.IsInitialized())
+                            c.InputImage = hImage.CopyObj(1, -1);
                     }
-                    else if (i_InputImage is OpenCvSharp.Mat)
+                    else if (i_InputImage is OpenCvSharp.Mat mat)
                     {
-                        var inputImage = i_InputImage as OpenCvSharp.Mat;
-                        if (inputImage != null && inputImage.Empty() == false)
-                            c.InputImage = inputImage.Clone();
+                        if (mat.Empty() == false)
+                            c.InputImage = mat.Clone();
                     }
-                    else if (i_InputImage is System.Drawing.Bitmap)
+                    else if (i_InputImage is System.Drawing.Bitmap bitmap)
                     {
-                        var inputImage = i_InputImage as System.Drawing.Bitmap;
-                        if (inputImage != null)
-                            c.InputImage = inputImage.Clone();
+                        c.InputImage = bitmap.Clone();
                     }
                 }
                 // The step holds its own copy, so the intermediate one is released.
