@@ -15,7 +15,6 @@ namespace MyTool
 
         private string _iniFileName = "Default.ini";
 
-        private bool bClosedIni = false;
         [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
         private static extern int WritePrivateProfileString(string section, string key, string value, string filePath);
         [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
@@ -89,9 +88,6 @@ namespace MyTool
         /// <param name="value">值</param>
         public void SetValue(string section, string key, object value, string path = "")
         {
-
-
-            Encoding Encoding = Encoding.UTF8;
 
             // An empty or null path selects IniFilePath, and a null value writes nothing.
             if (!string.IsNullOrEmpty(path) && value != null)

@@ -40,22 +40,22 @@ namespace MyVision.Forms.Pages
             // dropped, and released, when no layout with its title names an existing process.
             foreach (var p in processKeys)
             {
-                bool flag = false;
+                bool inLayout = false;
                 foreach (var l in GlobalVar.dicLayout.Values)
                 {
                     if (l.Title == p && GlobalVar.dicProcesses.ContainsKey(l.ProcessName))
                     {
-                        flag = true;
+                        inLayout = true;
                         break;
                     }
                 }
-                if (!flag)
+                if (!inLayout)
                 {
                     if (dicProcessControls.ContainsKey(p))
                     {
                         controlsPanel.Controls.Remove(dicProcessControls[p]);
-                        dicProcessControls.TryRemove(p, out ProcessControl processControlText);
-                        processControlText?.Dispose();
+                        dicProcessControls.TryRemove(p, out ProcessControl processControl);
+                        processControl?.Dispose();
                     }
                 }
             }
