@@ -53,11 +53,11 @@ namespace MyVision.Forms.Pages.SettingPage
                 AddRow(layout.Value);
         }
 
+        private int RowWidth => Math.Max(rowsPanel.ClientSize.Width - 25, 400);
+
         /// <summary>
         /// Reads the current product's layouts into GlobalVar.dicLayout, keyed 0..n-1.
         /// </summary>
-        private int RowWidth => Math.Max(rowsPanel.ClientSize.Width - 25, 400);
-
         public static void LoadLayouts()
         {
             GlobalVar.dicLayout.Clear();
