@@ -188,8 +188,10 @@ public class VisionFormTests : IDisposable
         Assert.False(Directory.Exists(Product() + "检测"));
     }
 
-    [Fact]
-    public void TriggerTable_RowsAreAddedEditedLinkedDeletedAndSaved_AndBackAfterRestart()
+    /// <summary>
+    /// 流程1 with a script step, and two rows added to its trigger table.
+    /// </summary>
+    private SettingEditPage TwoTriggerRows(out DataGridView grid)
     {
         Directory.CreateDirectory(Product() + "流程1");
         Open();
@@ -197,7 +199,14 @@ public class VisionFormTests : IDisposable
         var page = Settings();
         Press(page, "添加");
         Press(page, "添加");
-        var grid = Get<DataGridView>(page, "dataGridView");
+        grid = Get<DataGridView>(page, "dataGridView");
+        return page;
+    }
+
+    [Fact]
+    public void TriggerTable_RowsAreAddedEditedLinkedDeletedAndSaved_AndBackAfterRestart()
+    {
+        var page = TwoTriggerRows(out var grid);
         Assert.Equal(2, grid.Rows.Count);
         foreach (var edit in new[] { ("TriggerString", "T1"), ("RetestTimes", "2") })
         {
@@ -232,13 +241,7 @@ public class VisionFormTests : IDisposable
     [Fact]
     public void TriggerTable_AfterARowIsDeleted_LinkAndAddReachTheRightRows()
     {
-        Directory.CreateDirectory(Product() + "流程1");
-        Open();
-        GlobalVar.dicProcesses["流程1"].nodesControl.AddNode("脚本", new Point(10, 10));
-        var page = Settings();
-        Press(page, "添加");
-        Press(page, "添加");
-        var grid = Get<DataGridView>(page, "dataGridView");
+        var page = TwoTriggerRows(out var grid);
         var deleting = new DataGridViewRowCancelEventArgs(grid.Rows[0]);
         Drive(() => Call(grid, "OnUserDeletingRow", deleting), Answer("Yes", "删除确认"));
         grid.Rows.RemoveAt(0);
